@@ -1,0 +1,16 @@
+using System;
+using System.Windows.Forms;
+
+namespace VelvaTo.Oracle.CustomAttributes
+{
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public class DataGridViewContentAlignmentAttribute : Attribute
+    {
+        public DataGridViewContentAlignmentAttribute(DataGridViewContentAlignment dataGridViewContentAlignment)
+        {
+            DataGridViewContentAlignment = dataGridViewContentAlignment;
+        }
+
+        public DataGridViewContentAlignment DataGridViewContentAlignment { get; }
+    }
+}

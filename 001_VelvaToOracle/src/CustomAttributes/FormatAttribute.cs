@@ -1,0 +1,16 @@
+using System;
+using System.Globalization;
+
+namespace VelvaTo.Oracle.CustomAttributes
+{
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public class FormatAttribute : Attribute
+    {
+        public FormatAttribute(string format)
+        {
+            Format = "#" + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
+        }
+
+        public string Format { get; }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using XDPeople.Extensions;
+using XDPeople.Stock.Obj;
+using XDPeople.Sales.Obj;
+using XDPeople.Users.Obj;
+using XDPeople.Utilities;
+using XDPeople.Relations;
+using XDPeople.Syncfusion.WinForms.DataGrid.Shared;
+using XDPeople.UI;
+using XDPeople.UI.IDataTables;
+
+namespace VelvaTo.XD.Controllers
+{
+    public partial class RepositoriesMappingProfileController
+    {
+        private readonly XDPeople.Data.DbUniversal _DbContext;
+
+        private const int _FreightItemType = 10;
+
+        public AutoMapper.MapperConfiguration Configuration { get; private set; }
+
+        public bool ItemSkipStock { get; set; }
+        public bool ItemSkipPrice { get; set; }
+
+        public RepositoriesMappingProfileController()
+        {
+            CreateMapping();
+            // Runs after CreateMapping, so any map setup that reads _DbContext sees it unset. The
+            // clone gives this controller its own connection separate from the shared current
+            // database.
+            _DbContext = XDPeople.Data.Db.CurrentDatabase.Clone();
+        }
+
+
+        /// <summary>
+        /// Builds a new mapper from Configuration on every call, so Configuration must already be
+        /// set.
+        /// </summary>
+        public IEnumerable<TDestination> MapListSafe<TSource, TDestination>(IEnumerable<TSource> list)
+        {
+            return VelvaTo.XD.Extensions.MapperSafeExtensions.MapListSafe<TSource, TDestination>(Configuration.CreateMapper(), list);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+
+using AutoMapper;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using VelvaTo.Core.Extensions;
+using VelvaTo.Core.Models;
+using VelvaTo.Core.Utilities;
+
+namespace VelvaTo.XD.Controllers.Sage
+{
+    /// <summary>
+    /// Stocks & Warehouses
+    /// </summary>
+    public class WarehouseController
+    {
+        #region variaveis
+
+        private VelvaTo.XD.Interfaces.ISmartApp SmartApp;
+        private static string Entity => typeof(Core.Models.Warehouse).Name;
+
+        #endregion
+
+        #region construtor
+        public WarehouseController(VelvaTo.XD.Interfaces.ISmartApp smartApp)
+        {
+            this.SmartApp = smartApp;
+        }
+        #endregion
+
+        #region public
+        public static List<Core.Models.Warehouse> Changes(VelvaTo.XD.Interfaces.ISmartApp smartApp, DateTime SinceDate)
+        {
+            var DBlist = new List<Core.Models.Warehouse>();
+
+            var mapper = smartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper();
+
+            return DBlist;
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,68 @@
+using VelvaTo.Core;
+using VelvaTo.Core.Email;
+using VelvaTo.XD.Interfaces;
+using VelvaTo.XD.Utilities;
+using VelvaTo.XD.Views.Component;
+using Unity;
+using Unity.Lifetime;
+
+namespace VelvaTo.XD.Controllers
+{
+    public static class UnityController
+    {
+        private static IUnityContainer container;
+        public static ISmartApp SmartApp { get; set; }
+
+
+        public static IUnityContainer Container
+        {
+            get
+            {
+                // The container is built on first access with no locking, so concurrent first
+                // calls could each create and register one.
+                if(container == null)
+                {
+                    container = new UnityContainer();
+                    RegisterTypes(container);
+                }
+
+                return container;
+            }
+        }
+        
+        public static void RegisterTypes()
+        {
+            if (container == null)
+            {
+                container = new UnityContainer();
+                RegisterTypes(container);
+            }
+        }
+
+        public static void RegisterTypes(IUnityContainer container)
+        {            
+            // The registered instance is whatever SmartApp holds at that moment, so it must be set
+            // before the container is first touched.
+            container.RegisterInstance<ISmartApp>(SmartApp);
+
+            // This registration follows the instance registration for the same interface, so
+            // resolution of ISmartApp depends on which one Unity keeps.
+            container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
+
+            // ------------------------ CUSTOM ------------------------
+            container.RegisterType<ComboBox>();
+            container.RegisterType<HTTPUtility>();
+        }
+
+        public static void RegisterType<T>()
+        {
+            if (container == null)
+            {
+                // A container made here skips RegisterTypes, and later Container access will not
+                // add the default registrations.
+                container = new UnityContainer();
+            }
+            container.RegisterType<T>();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalroVan.XD.SelfHost.Models
+{
+    public enum PerformTransactionRequestCashFlow
+    {
+        Plus = '+',
+        Minus = '-'
+    }
+}

@@ -1,0 +1,78 @@
+using VelvaTo.SQLServer.Interfaces;
+using VelvaTo.SQLServer.Model;
+using VelvaTo.SQLServer.Utilities;
+using VelvaTo.SQLServer.Views.Component;
+using System.Data.SqlClient;
+using Unity;
+using Unity.Extension;
+using Unity.Lifetime;
+
+namespace VelvaTo.SQLServer.Controllers
+{
+    /// <summary>
+    /// Process-wide container; SmartApp must be assigned before the container is first built,
+    /// because that instance is registered then.
+    /// </summary>
+    public static class UnityController
+    {
+        private static IUnityContainer _container;
+        private static ISmartApp _smartApp;
+
+        public static ISmartApp SmartApp
+        {
+            get { return _smartApp; }
+            set { _smartApp = value; }
+        }
+
+        public static IUnityContainer Container
+        {
+            get
+            {
+                // Lazily created without a lock, so two threads touching it first at the same
+                // moment can each build a container.
+                if (_container == null)
+                {
+                    _container = new UnityContainer();
+                    RegisterTypes(_container);
+                }
+
+                return _container;
+            }
+        }
+
+        public static void RegisterTypes()
+        {
+            if (_container == null)
+            {
+                _container = new UnityContainer();
+                RegisterTypes(_container);
+            }
+        }
+
+        public static void RegisterTypes(IUnityContainer container)
+        {
+            container.RegisterInstance<ISmartApp>(SmartApp);
+            // This mapping comes after the instance registration for the same interface, so which
+            // of the two resolves ISmartApp depends on Unity replacing the earlier one.
+            container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
+
+            container.RegisterType<ComboBox>();
+            container.RegisterType<HTTPUtility>();
+        }
+
+        /// <summary>
+        /// If this runs before the container exists, it creates an empty one and skips
+        /// RegisterTypes, so ISmartApp, ComboBox and HTTPUtility are never registered.
+        /// </summary>
+        public static void RegisterType<T>()
+        {
+            if (_container == null)
+            {
+                _container = new UnityContainer();
+            }
+
+            _container.RegisterType(typeof(T));
+        }
+    }
+
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Globalization;
+
+namespace VelvaTo.SQLServer.CustomAttributes {
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public class FormatAttribute : Attribute {
+        public FormatAttribute(string format) {
+            Format = $"C{CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol}";
+        }
+
+        public string Format { get; }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Web.Http.Description;
+using Swashbuckle.Swagger;
+
+namespace VelvaTo.SQLServer.Filters
+{
+    /// <summary>
+    /// Document filter that declares the API key schemes as global security requirements for every
+    /// operation.
+    /// </summary>
+    public class AddGlobalSecurityRequirement : IDocumentFilter
+    {
+        public void Apply(SwaggerDocument swaggerDoc, SchemaRegistry schemaRegistry, IApiExplorer apiExplorer)
+        {
+            // Each dictionary is an alternative. Either scheme alone satisfies the requirement,
+            // and so does both together.
+            swaggerDoc.security = new List<IDictionary<string, IEnumerable<string>>>
+            {
+                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyHeader", new string[] { } }},
+                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyQuery", new string[] { } }},
+                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyHeader", new string[] { } }, {"ApiKeyQuery", new string[] { } }}
+            };
+        }
+    }
+}

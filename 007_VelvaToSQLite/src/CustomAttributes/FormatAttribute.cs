@@ -1,0 +1,16 @@
+using System;
+using System.Globalization;
+
+namespace VelvaTo.SQLite.CustomAttributes
+{
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public class FormatAttribute : System.Attribute
+    {
+        public FormatAttribute(string format)
+        {
+            Format = "n2|" + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
+        }
+
+        public string Format { get; }
+    }
+}

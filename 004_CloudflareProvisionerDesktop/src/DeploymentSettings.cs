@@ -13,7 +13,9 @@ internal sealed record DeploymentSettings(
     string Domain,
     string DefaultServiceAddress,
     string AllowedEmailDomains,
-    string OAuthRedirectUri = "http://127.0.0.1:53219/oauth/callback/")
+    string OAuthRedirectUri = "http://127.0.0.1:53219/oauth/callback/",
+    string ApiBaseUrl = "https://api.cloudflare.com/client/v4/",
+    string OAuthBaseUrl = "https://dash.cloudflare.com/")
 {
     private const string EmbeddedResourceName =
         "CloudflareProvisioner.Desktop.DeploymentDefaults.json";
@@ -51,7 +53,11 @@ internal sealed record DeploymentSettings(
                 ?? Property(fallback, "AllowedEmailDomains") ?? "",
             Env("CLOUDFLARE_OAUTH_REDIRECT_URI") ?? Property(section, "OAuthRedirectUri")
                 ?? Property(fallback, "OAuthRedirectUri")
-                ?? "http://127.0.0.1:53219/oauth/callback/");
+                ?? "http://127.0.0.1:53219/oauth/callback/",
+            Env("CLOUDFLARE_API_BASE_URL") ?? Property(section, "ApiBaseUrl")
+                ?? Property(fallback, "ApiBaseUrl") ?? "https://api.cloudflare.com/client/v4/",
+            Env("CLOUDFLARE_OAUTH_BASE_URL") ?? Property(section, "OAuthBaseUrl")
+                ?? Property(fallback, "OAuthBaseUrl") ?? "https://dash.cloudflare.com/");
     }
 
     /// <summary>

@@ -46,9 +46,9 @@ internal static class InstallerResult
                 }
             }
         }
-        // Error appears only for outcomes other than Completed, so an installer can treat its
+        // Error appears only for outcomes other than Success, so an installer can treat its
         // presence as failure.
-        if (outcome != LaunchOutcome.Completed) Put("Error", error);
+        if (outcome != LaunchOutcome.Success) Put("Error", error);
         return output.ToString();
 
         void Put(string key, string? value)
@@ -75,7 +75,7 @@ internal static class InstallerResult
             Put("Deleted", Describe(removal.Deleted));
             Put("Remaining", Describe(removal.Remaining));
         }
-        if (outcome != LaunchOutcome.Completed) Put("Error", error);
+        if (outcome != LaunchOutcome.Success) Put("Error", error);
         return output.ToString();
         void Put(string key, string? value) { if (!string.IsNullOrEmpty(value)) output.Append(key).Append('=').AppendLine(value.ReplaceLineEndings(" ").Trim()); }
     }

@@ -284,6 +284,7 @@ public sealed class MainWindow : Window
                     UseCookies = false
                 })))
             {
+                BaseAddress = new Uri(settings!.ApiBaseUrl),
                 Timeout = TimeSpan.FromSeconds(30)
             };
             await OAuthAccessVerifier.VerifyAsync(http, settings!, ct);

@@ -60,7 +60,7 @@ namespace VelvaTo.SQLServer
         public bool displayErrors { get; set; } = true;
         public List<string> xAPIKeys { get; set; } = new List<string>();
         ConfigController _config;
-        ILicensing<License> _licencing;
+        Interfaces.ILicensing<License> _licencing;
         LicenseSettings _licenseSettings;
         LogController _logController;
         bool _sageApiNeedsRestart = false;
@@ -420,7 +420,7 @@ namespace VelvaTo.SQLServer
             }
         }
 
-        public ILicensing<License> Licensing
+        public Interfaces.ILicensing<License> Licensing
         {
             get
             {

@@ -93,7 +93,7 @@ namespace VelvaTo.SQLServer
             // as JSON text.
             httpConfiguration.Formatters.Clear();
             httpConfiguration.Formatters.Add(new JsonMediaTypeFormatter());
-            httpConfiguration.Services.Replace(typeof(IAssembliesResolver), new SiblingAssemblyExclusionResolver());
+            httpConfiguration.Services.Replace(typeof(IAssembliesResolver), new SiblingAssemblyExclusionResolver(smartApp.GetType().Assembly));
             httpConfiguration.MapHttpAttributeRoutes();
 
             httpConfiguration.Routes.MapHttpRoute(
@@ -153,7 +153,7 @@ namespace VelvaTo.SQLServer
         private static string GetXmlCommentsPath()
         {
             var assemblyName = Assembly.GetExecutingAssembly().GetName();
-            return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), $"{assemblyName.Name}.XML");
+            return Path.Combine(Path.GetDirectoryName(new Uri(assemblyName.CodeBase).LocalPath), $"{assemblyName.Name}.XML");
         }
 
         private static string GetFrameworkXmlCommentsPath()

@@ -19,6 +19,8 @@ namespace VelvaTo.Core.Interfaces
         bool IsValidConfig { get; set; }
         bool IsValidLicense { get; set; }
         ISageControllers SageControllers { get; set; }
+        List<string> xAPIKeys { get; set; }
+        bool displayErrors { get; set; }
         void Init(SmartAppInitParameters smartAppInitParameters);
     }
 

@@ -74,16 +74,15 @@ namespace VelvaTo.SQLServer.Controllers
 
                 var entryAssembly = Assembly.GetEntryAssembly();
                 // Assembly.GetEntryAssembly can be null when the process was not started from a
-                // managed exe, so the app name is used as the release instead.
+                // managed exe, so the app name is used as the project name instead.
                 var release = entryAssembly != null ? entryAssembly.GetName().Name : _smartApp._appName;
 
                 var sentryConfig = SentryConfiguration.Create(
                     dsn: dsn,
-                    release: release,
+                    projectName: release,
                     environment: environment,
-                    version: GetApplicationVersion(),
-                    sampleRate: sampleRate,
-                    debug: debug
+                    release: GetApplicationVersion(),
+                    sampleRate: sampleRate
                 );
 
                 SentryService.GetInstance().Initialize(sentryConfig);
@@ -158,17 +157,17 @@ namespace VelvaTo.SQLServer.Controllers
             _databaseTarget.ConnectionString = connectionString;
             _databaseTarget.CommandText = "INSERT INTO Logs( LogDate, ApplicationName, Level, Message, Username, Logger, Callsite, Exception, StackTrace ) VALUES( @LogDate, @ApplicationName, @Level, @Message, @Username, @Logger, @Callsite, @Exception, @StackTrace );";
 
-            // Parameters are added with a Layout only and no Name, so they are bound by their
-            // order in the list, not by the @ names in CommandText.
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = _smartApp._appName ?? "" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "${event-properties:" + DefaultProperty + "}" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "${level} - ${message} ${callsite}" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "${message}" });
+            // Each parameter is bound by its Name to the @ placeholder of the same name.
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@LogDate", Layout = "${date:format=s}" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@ApplicationName", Layout = _smartApp._appName ?? "" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Username", Layout = "${event-properties:" + DefaultProperty + "}" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Level", Layout = "${level}" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Message", Layout = "${message}" });
             // These three parameters are empty layouts, so their columns receive empty strings.
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "" });
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Layout = "${exception}" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Logger", Layout = "" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Callsite", Layout = "" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@StackTrace", Layout = "" });
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo() { Name = "@Exception", Layout = "${exception}" });
 
             // The fatal pop-up is added only when displayErrors is set, and it handles Fatal level
             // only.

@@ -1,5 +1,4 @@
 using VelvaTo.SQLServer.Interfaces;
-using VelvaTo.SQLServer.Model;
 using VelvaTo.SQLServer.Utilities;
 using VelvaTo.SQLServer.Views.Component;
 using System.Data.SqlClient;

@@ -64,7 +64,7 @@ namespace VelvaTo.SQLServer.Controllers
                     // Substituir o resolver de assemblies
                     configHttps.Services.Replace(
                         typeof(System.Web.Http.Dispatcher.IAssembliesResolver),
-                        new Utilities.SiblingAssemblyExclusionResolver());
+                        new Utilities.SiblingAssemblyExclusionResolver(SmartApp.GetType().Assembly));
 
                     // Attribute routes are mapped before the convention route. The convention
                     // route makes tableOptions optional, so "api/X/Y" also matches.

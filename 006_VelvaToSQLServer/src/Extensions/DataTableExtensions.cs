@@ -9,7 +9,7 @@ namespace VelvaTo.SQLServer.Extensions;
 /// Builds a runtime class with one public read/write property per table column.
 /// </summary>
 public static class DataTableExtensions {
-    public static Type CreateTypeFromDataTable(DataTable dataTable, string className) {
+    public static Type CreateTypeFromDataTable(this DataTable dataTable, string className) {
         // Every call defines a new dynamic assembly with the same name; with Run access the
         // assembly cannot be saved, only used in this process.
         var assemblyName = new AssemblyName("TemporaryAssembly");

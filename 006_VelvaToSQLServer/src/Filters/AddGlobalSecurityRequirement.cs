@@ -5,7 +5,7 @@ using Swashbuckle.Swagger;
 namespace VelvaTo.SQLServer.Filters
 {
     /// <summary>
-    /// Document filter that declares the API key schemes as global security requirements for every
+    /// Document filter that declares the API key and bearer schemes as global security requirements for every
     /// operation.
     /// </summary>
     public class AddGlobalSecurityRequirement : IDocumentFilter
@@ -16,9 +16,9 @@ namespace VelvaTo.SQLServer.Filters
             // and so does both together.
             swaggerDoc.security = new List<IDictionary<string, IEnumerable<string>>>
             {
-                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyHeader", new string[] { } }},
-                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyQuery", new string[] { } }},
-                new Dictionary<string, IEnumerable<string>>{{ "ApiKeyHeader", new string[] { } }, {"ApiKeyQuery", new string[] { } }}
+                new Dictionary<string, IEnumerable<string>>{{ SwaggerConfig._XApiKey, new string[] { } }},
+                new Dictionary<string, IEnumerable<string>>{{ SwaggerConfig._Authorization, new string[] { } }},
+                new Dictionary<string, IEnumerable<string>>{{ SwaggerConfig._XApiKey, new string[] { } }, {SwaggerConfig._Authorization, new string[] { } }}
             };
         }
     }

@@ -36,7 +36,7 @@ namespace VelvaTo.SQLServer.Filters
 
             var freeAccesses = new List<string>()
             {
-                "ApiKeyHeader", "ApiKeyQuery"
+                "ApiKeyHeader", "ApiKeyQuery", SwaggerConfig._XApiKey
             };
 
             // Header names are matched case-insensitively, and a header repeated several times

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using NLog;
 using VelvaTo.Core.Controllers;
 using VelvaTo.SQLServer.Interfaces;
-using VelvaTo.SQLServer.Objects;
 using System;
 using System.Configuration;
 using System.Net;

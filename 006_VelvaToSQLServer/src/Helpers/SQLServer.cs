@@ -1,4 +1,3 @@
-using SmartApp;
 
 using VelvaTo.SQLServer.Interfaces;
 
@@ -15,13 +14,13 @@ namespace VelvaTo.SQLServer.Helpers
     public static class SQLServer
     {
         /// <summary>
-        /// The argument is only cast, never read; a value that is not a SmartApp.SmartApp throws
+        /// The argument is only cast, never read; a value that is not a SmartApp throws
         /// InvalidCastException before the fixed result is returned.
         /// </summary>
-        public static SageProduct GetSageProduct(VelvaTo.SQLServer.Interfaces.ISmartApp smartAppInterface)
+        public static SmartApp.SageProduct GetSageProduct(VelvaTo.SQLServer.Interfaces.ISmartApp smartAppInterface)
         {
-            SmartApp.SmartApp smartApp = (SmartApp.SmartApp)smartAppInterface;
-            return SageProduct.SQLServerGC;
+            SmartApp smartApp = (SmartApp)smartAppInterface;
+            return SmartApp.SageProduct.SQLServerGC;
         }
     }
 }

@@ -115,7 +115,7 @@ namespace VelvaTo.SQLServer.Logging
                         tags[contextItem.Key] = contextItem.Value;
                     }
 
-                    sentryService.CaptureException(logEvent.Exception, sentryLevel, customData, tags);
+                    sentryService.CaptureException(logEvent.Exception, sentryLevel, tags, customData);
                 }
                 else
                 {

@@ -323,7 +323,7 @@ namespace VelvaTo.SQLServer.Repositories
             List<SQLParameter> parameters = new List<SQLParameter>();
             parameters.Add(new SQLParameter { Key = "@ID", Value = itemID, DbType = SqlDbType.VarChar });
             parameters.Add(new SQLParameter { Key = "@PROJECTID", Value = dataTypeID, DbType = SqlDbType.Int });
-            parameters.Add(new SQLParameter { Key = "@QUERYTOSAVE", Value = jsonToSave, DbType = SqlDbType.VarChar });
+            parameters.Add(new SQLParameter { Key = "@jsonConfigurationToSave", Value = jsonToSave, DbType = SqlDbType.VarChar });
 
             SqlDataReader reader = RunSqlCommand(Sql_SetItemMetadataConfigurationToSave, parameters);
             reader.Close();
@@ -353,7 +353,8 @@ namespace VelvaTo.SQLServer.Repositories
             List<SQLParameter> parameters = new List<SQLParameter>();
             parameters.Add(new SQLParameter { Key = "@ID", Value = itemID, DbType = SqlDbType.VarChar });
             parameters.Add(new SQLParameter { Key = "@DESCRIPTOR", Value = descriptor, DbType = SqlDbType.VarChar });
-            parameters.Add(new SQLParameter { Key = "@QUERYTOSAVE", Value = jsonToSave, DbType = SqlDbType.VarChar });
+            parameters.Add(new SQLParameter { Key = "@jsonConfigurationToSave", Value = jsonToSave, DbType = SqlDbType.VarChar });
+            parameters.Add(new SQLParameter { Key = "@PROJECTID", Value = projectID, DbType = SqlDbType.Int });
 
             SqlDataReader reader = RunSqlCommand(Sql_SetItemMetadata, parameters);
             reader.Close();

@@ -129,7 +129,7 @@ namespace VelvaTo.SQLServer.Utilities
         /// ErrorDescription still null.
         /// </summary>
         public static bool EXECUTE<T>(string URI, string Parameters, string Method, string Body, Dictionary<string, string> Headers,
-            out T Object, out string ErrorType, out string ErrorDescription, string userAgent = "", string ContentType = "application/json",
+            out T Object, out string ErrorType, out string ErrorDescription, string userAgent, string ContentType = "application/json",
             int TimeOut = 1200, SecurityProtocolType securityProtocolType = SecurityProtocolType.SystemDefault)
         {
             string Result = null;
@@ -276,7 +276,7 @@ namespace VelvaTo.SQLServer.Utilities
         /// value being non-null; ErrorType stays null on success.
         /// </summary>
         public static string EXECUTE(string URI, string Parameters, string Method, string Body, Dictionary<string, string> Headers,
-            out string ErrorType, out string ErrorDescription, string userAgent = "", string ContentType = "application/json", int TimeOut = 1200,
+            out string ErrorType, out string ErrorDescription, string userAgent, string ContentType = "application/json", int TimeOut = 1200,
             SecurityProtocolType securityProtocolType = SecurityProtocolType.SystemDefault)
         {
             string Result = null;
@@ -399,7 +399,7 @@ namespace VelvaTo.SQLServer.Utilities
         /// On an HTTP error status, the error body is also parsed into ErrorResponse as U.
         /// </summary>
         public static bool EXECUTE<T, U>(string URI, string Parameters, string Method, string Body, Dictionary<string, string> Headers,
-            out T SuccessObject, out U ErrorResponse, out string ErrorType, out string ErrorDescription, string userAgent = "", string ContentType = "application/json",
+            out T SuccessObject, out U ErrorResponse, out string ErrorType, out string ErrorDescription, string userAgent, string ContentType = "application/json",
             int TimeOut = 1200, SecurityProtocolType securityProtocolType = SecurityProtocolType.SystemDefault)
         {
             string Result = null;

@@ -481,6 +481,15 @@ namespace VelvaTo.SQLServer.Utilities
         }
 
         /// <summary>
+        /// Modules of the company's Sage licence. A SQL Server database carries no Sage company
+        /// licence, so no module is licensed here.
+        /// </summary>
+        public List<string> GetCompanyModulesList()
+        {
+            return new List<string>();
+        }
+
+        /// <summary>
         /// Tells the user a valid license is missing. The two checks are independent, so an EXE app
         /// without Sage licensing shows the message box first and then the license dialog.
         /// </summary>

@@ -35,7 +35,7 @@ namespace VelvaTo.SQLServer.Controllers.Sage
                 string version;
                 if (!SqlPredicate.TryCompile(whereClause, out _, out version))
                 {
-                    return new SmartResponse { Status = HttpStatusCode.BadRequest, Data = version };
+                    return new SmartResponse { Status = HttpStatusCode.BadRequest, Data = (Newtonsoft.Json.Linq.JToken)version };
                 }
 
                 var entities = GetEntities(whereClause).Cast<T>().ToList();

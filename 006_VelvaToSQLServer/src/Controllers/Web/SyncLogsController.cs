@@ -11,6 +11,11 @@ namespace VelvaTo.SQLServer.Controllers.Web
     {
         private readonly VelvaTo.SQLServer.Interfaces.ISmartApp _smartApp;
 
+        public SyncLogsController()
+        {
+            _smartApp = VelvaTo.SQLServer.Shared.SmartApp;
+        }
+
         public SyncLogsController(VelvaTo.SQLServer.Interfaces.ISmartApp smartApp)
         {
             _smartApp = smartApp;

@@ -14,6 +14,7 @@ using System.Security.Claims;
 using System.Web.Http;
 using System.Web.Http.Description;
 using VelvaTo.Core.Interfaces;
+using ISmartApp = VelvaTo.SQLServer.Interfaces.ISmartApp;
 using VelvaTo.Core.Models.Exceptions;
 
 namespace VelvaTo.SQLServer.Controllers.Web

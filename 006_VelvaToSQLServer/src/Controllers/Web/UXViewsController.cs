@@ -14,6 +14,7 @@ using System.Security.Claims;
 using System.Security.Principal;
 using System.Web.Http;
 using VelvaTo.Core.Interfaces;
+using ISmartApp = VelvaTo.SQLServer.Interfaces.ISmartApp;
 
 namespace VelvaTo.SQLServer.Controllers.Web
 {

@@ -13,14 +13,7 @@ namespace VelvaTo.XD.Controllers
 {
     public partial class RepositoriesMappingProfileController
     {
-        private readonly XDPeople.Data.DbUniversal _DbContext;
-
-        private const int _FreightItemType = 10;
-
         public AutoMapper.MapperConfiguration Configuration { get; private set; }
-
-        public bool ItemSkipStock { get; set; }
-        public bool ItemSkipPrice { get; set; }
 
         public RepositoriesMappingProfileController()
         {

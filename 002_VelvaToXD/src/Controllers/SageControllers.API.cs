@@ -80,6 +80,7 @@ namespace VelvaTo.XD.Controllers
             Country = new CountryController(SmartApp);
             Color = new ColorController(SmartApp);
             Size = new SizeController(SmartApp);
+            User = new UserController();
 
             // Only tables with a primary key and an "id" column at key ordinal position 1 are
             // picked up. The LIKE 'ux%' match is case-insensitive through lower(); "_" is not used

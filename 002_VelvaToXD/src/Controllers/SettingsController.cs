@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using VelvaTo.Core.Interfaces;
 using VelvaTo.XD.Interfaces;
 using VelvaTo.XD.Utilities;
+using ISmartApp = VelvaTo.XD.Interfaces.ISmartApp;
 using System.Data;
 
 namespace VelvaTo.XD.Controllers
@@ -21,7 +22,7 @@ namespace VelvaTo.XD.Controllers
 
         public T GetLocalSettings<T>()
         {
-            var appName = MySql.Data.MySqlClient.MySqlHelper.EscapeString(SmartApp._appName ?? string.Empty);
+            var appName = MySqlConnector.MySqlHelper.EscapeString(SmartApp._appName ?? string.Empty);
             // Reads only the first row for this application name under the fixed Key2 "Settings";
             // the name is escaped because it is placed straight into the SQL text.
             var ssettings = SQLUtility.ExecuteCommandScalar($"select SettingValue from ConfGeneric where Key1 = '{appName}' and Key2 = '{Key2Settings}' limit 1;")?.ToString();
@@ -82,17 +83,17 @@ namespace VelvaTo.XD.Controllers
 
             var param = new IDataParameter[]
             {
-                new MySqlConnector.MySqlParameter("@key1", MySql.Data.MySqlClient.MySqlDbType.VarString)
+                new MySqlConnector.MySqlParameter("@key1", MySqlConnector.MySqlDbType.VarString)
                 {
                     // An empty or null key1 falls back to the application name, matching the key
                     // used by GetLocalSettings.
                     Value = (string.IsNullOrEmpty(key1) ? SmartApp._appName : key1)
                 },
-                new MySqlConnector.MySqlParameter("@key2", MySql.Data.MySqlClient.MySqlDbType.VarString)
+                new MySqlConnector.MySqlParameter("@key2", MySqlConnector.MySqlDbType.VarString)
                 {
                     Value = Key2Settings
                 },
-                new MySqlConnector.MySqlParameter("@jsonData", MySql.Data.MySqlClient.MySqlDbType.JSON)
+                new MySqlConnector.MySqlParameter("@jsonData", MySqlConnector.MySqlDbType.JSON)
                 {
                     Value = jsonData
                 }
@@ -119,9 +120,9 @@ namespace VelvaTo.XD.Controllers
             // The second argument 15 is passed positionally between named arguments; the
             // affected-row count it returns is discarded.
             db.ExecuteCommandCommandWithAffectedRows(
-                sqlCommand: insertUpdateQuery,
+                command: insertUpdateQuery,
                 15,
-                parmss: param
+                parameters: param
             );
         }
     }

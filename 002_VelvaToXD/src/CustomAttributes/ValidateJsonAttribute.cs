@@ -8,6 +8,7 @@ using VelvaTo.Core.Utilities;
 
 namespace VelvaTo.XD.CustomAttributes
 {
+    using Global = VelvaTo.Core.Localization.Global;
     public class ValidateJsonAttribute : ActionFilterAttribute
     {
         private const string _mediaType = "application/json";

@@ -12,7 +12,7 @@ namespace VelvaTo.XD.Extensions
         /// not collide, but every call makes a new, distinct type. Column names must be valid,
         /// unique member names.
         /// </summary>
-        public static Type CreateTypeFromDataTable(DataTable dataTable, string className)
+        public static Type CreateTypeFromDataTable(this DataTable dataTable, string className)
         {
             var assemblyName = new AssemblyName("DataTableExtensions");
             var assemblyBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);

@@ -23,7 +23,7 @@ namespace VelvaTo.XD.Extensions
         /// must be an instance of the source's runtime type. Nested objects are merged recursively
         /// rather than replaced.
         /// </summary>
-        public static void CopyIfDifferent<T1, T2>(T1 source, T2 destination, List<PropertiesToIgnore>? propertiesToIgnore = null, JsonSerializer? jsonSerializer = null, bool useReflectionMethodToSearchForProperties = false)
+        public static void CopyIfDifferent<T1, T2>(this T1 source, T2 destination, List<PropertiesToIgnore>? propertiesToIgnore = null, JsonSerializer? jsonSerializer = null, bool useReflectionMethodToSearchForProperties = false)
         {
             // Get the properties of the source object
             var sourceProperties = source.GetType().GetProperties();

@@ -13,6 +13,8 @@ using VelvaTo.XD.Interfaces;
 using VelvaTo.XD.Utilities;
 using Newtonsoft.Json;
 using VelvaTo.Core.Enums;
+using Address = VelvaTo.Core.Models.Address;
+using Customer = VelvaTo.Core.Models.Customer;
 
 namespace VelvaTo.XD.Helpers
 {
@@ -67,7 +69,7 @@ namespace VelvaTo.XD.Helpers
                     result = new SmartResponse
                     {
                         Status = HttpStatusCode.OK,
-                        Data = smartResponse.Data.CustomerID
+                        Data = ((Customer)smartResponse.Data).CustomerID
                     };
                 }
                 else
@@ -96,10 +98,9 @@ namespace VelvaTo.XD.Helpers
                 if (smartResponse.Status == HttpStatusCode.OK)
                 {
                     var result = new SmartResponse { Status = HttpStatusCode.OK };
-                    // Here Data arrives as a JSON object rather than a typed Customer as in Post,
-                    // so the ID is read by token name and converted to double to match the IDs
-                    // used elsewhere.
-                    var jObject = (Newtonsoft.Json.Linq.JObject)smartResponse.Data;
+                    // Data is turned into a JSON object, so the ID is read by token name and
+                    // converted to double to match the IDs used elsewhere.
+                    var jObject = Newtonsoft.Json.Linq.JObject.FromObject(smartResponse.Data);
                     result.Data = Convert.ToDouble(jObject.SelectToken("CustomerID"));
                     return result;
                 }

@@ -11,6 +11,7 @@ using VelvaTo.XD.Interfaces;
 using VelvaTo.XD.Utilities;
 using Newtonsoft.Json;
 using VelvaTo.Core.Enums;
+using Item = VelvaTo.Core.Models.Item;
 
 namespace VelvaTo.XD.Helpers
 {
@@ -37,7 +38,7 @@ namespace VelvaTo.XD.Helpers
             {
                 if (smartResponse.Status == HttpStatusCode.OK)
                 {
-                   var id = ((Newtonsoft.Json.Linq.JObject)smartResponse.Data).SelectToken("ItemID").ToString();
+                   var id = Newtonsoft.Json.Linq.JObject.FromObject(smartResponse.Data).SelectToken("ItemID").ToString();
                     // Always true here because the outer check already passed.
                     if (smartResponse.Status == HttpStatusCode.OK)
                     {

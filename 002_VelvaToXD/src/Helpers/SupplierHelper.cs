@@ -61,7 +61,7 @@ namespace VelvaTo.XD.Helpers
             try
             {
                 if (response.Status == System.Net.HttpStatusCode.OK)
-                    return new SmartResponse() { Status = System.Net.HttpStatusCode.OK, Data = Convert.ToDouble(((JObject)response.Data).SelectToken("SupplierID")) };
+                    return new SmartResponse() { Status = System.Net.HttpStatusCode.OK, Data = Convert.ToDouble(JObject.FromObject(response.Data).SelectToken("SupplierID")) };
                 else
                     return new SmartResponse() { Status = System.Net.HttpStatusCode.InternalServerError, Data = response.Data };
             }
@@ -86,7 +86,7 @@ namespace VelvaTo.XD.Helpers
             {
                 if (response.Status == System.Net.HttpStatusCode.OK)
                 {
-                    return new SmartResponse() { Status = System.Net.HttpStatusCode.OK, Data = Convert.ToDouble(((JObject)response.Data).SelectToken("SupplierID")) };
+                    return new SmartResponse() { Status = System.Net.HttpStatusCode.OK, Data = Convert.ToDouble(JObject.FromObject(response.Data).SelectToken("SupplierID")) };
                 }
                 else
                 {

@@ -49,19 +49,16 @@ namespace VelvaTo.XD.Logging
 
             try
             {
-                _dto.Execute(
+                _dto.ExecuteCommandCommandWithAffectedRows(
                     InsertSql,
-                    new
-                    {
-                        Key1 = RenderLogEvent(Key1, logEvent),
-                        Key2 = RenderLogEvent(Key2, logEvent),
-                        Value = RenderLogEvent(this.Layout, logEvent),
-                        WorkstationID = WorkstationID,
-                        SessionID = SessionID,
-                        UserAlt = UserAlt,
-                        DtAlt = logEvent.TimeStamp
-                    },
-                    30);
+                    30,
+                    _dto.CreateParameter("@Key1", RenderLogEvent(Key1, logEvent), System.Data.DbType.String),
+                    _dto.CreateParameter("@Key2", RenderLogEvent(Key2, logEvent), System.Data.DbType.String),
+                    _dto.CreateParameter("@Value", RenderLogEvent(this.Layout, logEvent), System.Data.DbType.String),
+                    _dto.CreateParameter("@WorkstationID", WorkstationID, System.Data.DbType.Int32),
+                    _dto.CreateParameter("@SessionID", SessionID, System.Data.DbType.Int32),
+                    _dto.CreateParameter("@UserAlt", UserAlt, System.Data.DbType.Int32),
+                    _dto.CreateParameter("@DtAlt", logEvent.TimeStamp, System.Data.DbType.DateTime));
             }
             catch (ErpNotConnectedException) { }
         }

@@ -30,6 +30,7 @@ using System.Net.Sockets;
 
 namespace VelvaTo.XD.Controllers.Base
 {
+    using Global = VelvaTo.Core.Localization.Global;
     public abstract partial class LicensingControllerBase : ILicensing<License>, VelvaTo.Core.Interfaces.ILicensing<License>
     {
         private const string AuthUrl = "auth.php";

@@ -34,6 +34,10 @@ using XDPeople.GC.Printing;
 using XDPeople.Utils;
 using XDPeople.Utils.Printing;
 using static VelvaTo.Core.Enums.Enums;
+using Address = XDPeople.Entities.Address;
+using Customer = VelvaTo.Core.Models.Customer;
+using Item = VelvaTo.Core.Models.Item;
+using TaxValue = XDPeople.Entities.TaxValue;
 
 namespace VelvaTo.XD.Controllers.Sage
 {

@@ -11,6 +11,7 @@ using System.Web.Http.Description;
 
 namespace VelvaTo.XD.Controllers.Web
 {
+    using Global = VelvaTo.Core.Localization.Global;
     /// <summary>
     /// Returns records of one entity type changed since a date by calling that controller's public
     /// static Changes(ISmartApp, DateTime) method through reflection.
@@ -70,11 +71,11 @@ namespace VelvaTo.XD.Controllers.Web
             switch (entityType)
             {
                 case Enums.ChangesEntityType.Customers:
-                    return typeof(CustomerController);
+                    return typeof(Sage.CustomerController);
                 case Enums.ChangesEntityType.Suppliers:
-                    return typeof(SupplierController);
+                    return typeof(Sage.SupplierController);
                 case Enums.ChangesEntityType.Items:
-                    return typeof(ItemController);
+                    return typeof(Sage.ItemController);
                 case Enums.ChangesEntityType.Families:
                     return typeof(FamiliesController);
                 case Enums.ChangesEntityType.Countries:
@@ -82,9 +83,9 @@ namespace VelvaTo.XD.Controllers.Web
                 case Enums.ChangesEntityType.Provinces:
                     return typeof(ProvinceCodeController);
                 case Enums.ChangesEntityType.Localities:
-                    return typeof(LocalityCodeController);
+                    return typeof(Sage.LocalityCodeController);
                 case Enums.ChangesEntityType.Currencies:
-                    return typeof(CurrencyController);
+                    return typeof(Sage.CurrencyController);
                 case Enums.ChangesEntityType.Warehouses:
                     return typeof(WarehouseController);
                 case Enums.ChangesEntityType.ItemPrices:

@@ -57,9 +57,7 @@ namespace VelvaTo.XD.Controllers.Web
         public HttpResponseMessage V2Get(string ID)
         {
             SmartResponse Response = SmartApp.SageControllers.Item.Get(ID);
-            // Data is cast to JToken, so the Sage layer must return JSON here. Any other type
-            // makes the cast throw.
-            return Request.CreateResponse(Response.Status, (JToken)Response.Data);
+            return Request.CreateResponse(Response.Status, Response.Data);
         }
 
         [HttpDelete]

@@ -131,8 +131,8 @@ namespace VelvaTo.XD.Controllers.Web
             // only without the file fields.
             SmartResponse printResp = SmartApp.SageControllers.ItemTransaction.Print(itemTransaction.TransDocument, itemTransaction.TransSerial, itemTransaction.TransDocNumber);
 
-            string name = (printResp?.Status == HttpStatusCode.OK) ? printResp.Data?.FileName : null;
-            string file = (printResp?.Status == HttpStatusCode.OK) ? printResp.Data?.Base64 : null;
+            string name = (printResp?.Status == HttpStatusCode.OK) ? (string)((JObject)printResp.Data)?["PdfFileName"] : null;
+            string file = (printResp?.Status == HttpStatusCode.OK) ? (string)((JObject)printResp.Data)?["PdfBase64"] : null;
 
             // Both a file name and Base64 content are needed. If either is missing, the error is
             // logged with the print data and the plain document is returned.

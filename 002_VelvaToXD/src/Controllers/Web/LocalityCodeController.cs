@@ -28,7 +28,7 @@ namespace VelvaTo.XD.Controllers.Web
         public HttpResponseMessage Get(long LocalityID = -1, string CountryID = "", string ProvinceID = "", string LocalityName = "", string PostalCode = "", string StreetCode = "")
         {
             HttpResponseMessage response = null;
-            SmartResponse objJson = this.SmartApp.SageControllers.LocalityCode.Get(LocalityID.ToString(), CountryID, LocalityName, null);
+            SmartResponse objJson = this.SmartApp.SageControllers.LocalityCode.Get(LocalityID == -1 ? string.Empty : LocalityID.ToString(), CountryID, LocalityName, null);
             if (objJson.Status == HttpStatusCode.OK)
             {
                 response = Request.CreateResponse(objJson.Status, (List<Core.Models.LocalityCode>)objJson.Data);

@@ -46,7 +46,7 @@ namespace VelvaTo.XD.Controllers.Web
                 return Request.CreateResponse(sr.Status, sr);
             }
             //Define the Controller and Execute Method on Sage Controller Library
-            var stkTransactionController = new ItemTransactionController(this.SmartApp);
+            var stkTransactionController = new Sage.ItemTransactionController(this.SmartApp);
 
             SmartResponse objJson = stkTransactionController.Get<StockTransaction>(Doc, DocSerial, DocNumber, PrintDocument);
             if (objJson.Status == HttpStatusCode.OK)

@@ -1,0 +1,7 @@
+namespace VelvaTo.XD.Interfaces
+{
+    public interface ILicensing<T>
+    {
+        void Init(bool showJaldaZoLicenseDialog = true, bool countCheckAttemps = false);
+    }
+}

@@ -22,10 +22,12 @@ using Microsoft.Owin.FileSystems;
 using Microsoft.Owin.StaticFiles;
 using Owin;
 using VelvaTo.Core.Utilities;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
+using WebAPIController = VelvaTo.SQLServer.Controllers.WebAPIController;
 
 namespace VelvaTo.SQLite
 {
-    public class SmartApp : Core.Interfaces.ISmartApp, SQLite.Interfaces.ISmartApp
+    public class SmartApp : Core.Interfaces.ISmartApp, SQLite.Interfaces.ISmartApp, SQLServer.Interfaces.ISmartApp
     {
         public enum DatabaseProviders { SQLNCLI, SQLOLEDB }
 
@@ -94,6 +96,16 @@ namespace VelvaTo.SQLite
         {
             get { return SageControllers; }
             set { SageControllers = (SQLite.Interfaces.ISageControllers)value; }
+        }
+
+        // The SQL Server part's Web API host, filters and licence catalogue take the app through its
+        // interface; a SQLite app has no SQL Server engine or controllers.
+        SQLServer.Controllers.Engine SQLServer.Interfaces.ISmartApp.Engine { get => null; set { } }
+        SQLServer.Interfaces.ISageControllers SQLServer.Interfaces.ISmartApp.SageControllers { get => null; set { } }
+        SQLServer.Interfaces.ILicensing<Core.Models.License> SQLServer.Interfaces.ISmartApp.Licensing
+        {
+            get { return Licensing; }
+            set { Licensing = (SQLite.Interfaces.ILicensing<Core.Models.License>)value; }
         }
 
         public string PDFDestinationFolder { get; set; }
@@ -244,7 +256,7 @@ namespace VelvaTo.SQLite
             try
             {
                 // Set connection string settings
-                _connectionString = @"Data Source=@@Univeral_Path@@/sqlite/database/" + ((ConfigParameters)Parameters).PathToDatabase + @";Version=3;MultipleActiveResultSets=True;";
+                _connectionString = @"Data Source=" + ((ConfigParameters)Parameters).PathToDatabase + @";Version=3;MultipleActiveResultSets=True;";
 
                 // Licence settings are matched by exact application name, so _appName must already
                 // be set by Init before this runs; if no entry matches, start-up stops here.

@@ -6,6 +6,8 @@ using VelvaTo.SQLite.Models;
 using System.Collections.Generic;
 using VelvaTo.SQLite.Views.Component;
 using System.Linq;
+using DataGridView = VelvaTo.SQLServer.Views.Component.DataGridView;
+using DataGridViewSettings = VelvaTo.SQLServer.Models.DataGridViewSettings;
 
 namespace VelvaTo.SQLite.Controllers
 {

@@ -149,25 +149,29 @@ namespace VelvaTo.SQLite.Controllers
             _databaseTarget = new DatabaseTarget()
             {
                 Name = "dbTarget",
-                DBProvider = "Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient",
+                DBProvider = "System.Data.SQLite.SQLiteConnection, System.Data.SQLite",
                 ConnectionString = connectionString,
 
-                CommandText = @"insert into [Log] 
+                CommandText = @"insert into [Logs] 
                 ([ApplicationName], [LogJson], [Message], [Username], [Logger], [Callsite], [Exception], [StackTrace], [Elapsed], [ApplicationVersion], [CorrelationId])
                 values (@applicationName, @logJson, @message, @username, @logger, @callSite, @exception, @stackTrace, @elapsed, @applicationVersion, @correlationId);"
             };
 
 
             //-------------------------------------------------------------MAIN-------------------------------------------------------------
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, _smartApp._appName ?? ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@applicationName", _smartApp._appName ?? ""));
             // The value is the NLog layout "${CorrelationId}", built from DefaultProperty, so
             // renaming DefaultProperty changes which layout the value comes from.
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, "${" + DefaultProperty + "}"));
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, "${message}"));
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, ""));
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, ""));
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, ""));
-            _databaseTarget.Parameters.Add(new DatabaseParameterInfo(null, ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@correlationId", "${" + DefaultProperty + "}"));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@message", "${message}"));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@username", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@logger", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@callSite", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@exception", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@logJson", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@stackTrace", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@elapsed", ""));
+            _databaseTarget.Parameters.Add(new DatabaseParameterInfo("@applicationVersion", _smartApp._appVersion ?? ""));
 
             // Fatal events show a message box only when displayErrors is set; the caption is the
             // app name followed by ": Error".

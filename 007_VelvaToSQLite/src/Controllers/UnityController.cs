@@ -2,7 +2,6 @@ using System.Web.Http;
 using Unity;
 using VelvaTo.SQLite;
 using VelvaTo.SQLite.Views.Component;
-using VelvaTo.SQLite.Views.Common;
 using VelvaTo.SQLite.Interfaces;
 using Unity.Lifetime;
 using VelvaTo.SQLite.Utilities;
@@ -62,9 +61,6 @@ namespace VelvaTo.SQLite.Controllers
         {
             // Typical usage
             container.RegisterInstance<ISmartApp>(SmartApp);
-            // Registered after the instance mapping, so this later mapping for ISmartApp replaces
-            // the instance set just above.
-            container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
             container.RegisterType<ComboBox>();
             container.RegisterType<HTTPUtility>();           
         }

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using VelvaTo.Core.Models;
 using VelvaTo.Core.Models.Security.JWT;
 using VelvaTo.SQLite.Utilities;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 namespace VelvaTo.SQLite.CustomAttributes
 {

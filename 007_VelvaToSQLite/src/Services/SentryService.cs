@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Sentry;
 using VelvaTo.SQLite.Logging;
+using SentryDataFilter = VelvaTo.SQLServer.Logging.SentryDataFilter;
 
 namespace VelvaTo.SQLite.Services
 {

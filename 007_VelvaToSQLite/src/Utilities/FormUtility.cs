@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using VelvaTo.Core.Models;
 using System.Linq;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 namespace VelvaTo.SQLite.Utilities
 {

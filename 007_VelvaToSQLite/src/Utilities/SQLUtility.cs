@@ -308,6 +308,7 @@ namespace VelvaTo.SQLite.Utilities
             try
             {
                 var Response = string.Empty;
+                ExecuteCommand(AppTablesSchema, 15);
                 ExecuteCommand(@"CREATE TABLE IF NOT EXISTS `UXSDMessage` (
 	                `ID`  INTEGER PRIMARY KEY AUTOINCREMENT,
 	                `DocumentID`	VARCHAR ( 255 ),
@@ -319,12 +320,11 @@ namespace VelvaTo.SQLite.Utilities
                 )
 		        ;", 15);
 
-                // SQLite accepts VARCHAR (MAX) as text affinity and does not enforce the length.
                 ExecuteCommand(@"CREATE TABLE IF NOT EXISTS `UXSDPayloadVersion` (
                     `ID`  INTEGER PRIMARY KEY AUTOINCREMENT,
                     `DocumentID` VARCHAR (255),
                     `PayloadID`  VARCHAR (255),
-                    `PayloadXML` VARCHAR (MAX),
+                    `PayloadXML` TEXT,
                     `EDIFACT_UNH`  VARCHAR (255),
                     `EDIFACT_UNF`  VARCHAR (255),
                     `InterchangeType`	VARCHAR ( 255 ),

@@ -112,5 +112,10 @@ namespace VelvaTo.SQLite.Controllers.Sage
             return Convert.ToInt32(scalar);
         }
 
+        // The UX controllers' forms: a SQLite app has one database, so databaseNumber selects nothing.
+        public DataTable DynamicSqlQueryV2(string sql, int databaseNumber) { return DynamicSqlQueryV2(sql, connectionTimeout: 15); }
+        public int DynamicSqlInsertV2(string sql, int databaseNumber) { return DynamicSqlCommandLastAffactedID(sql); }
+        public int DynamicSqlExecutionV2(string sql, int databaseNumber) { return DynamicSqlCommand(sql); }
+
     }
 }

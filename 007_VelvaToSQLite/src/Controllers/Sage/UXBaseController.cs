@@ -33,7 +33,7 @@ namespace VelvaTo.SQLite.Controllers.Sage
                     return new SmartResponse
                     {
                         Status = HttpStatusCode.BadRequest,
-                        Data = error
+                        Data = new Newtonsoft.Json.Linq.JValue(error)
                     };
 
                 var vt = GetEntities(whereClause).Cast<object>().ToList();

@@ -12,6 +12,7 @@ namespace  VelvaTo.SQLite.Controllers.Web
 	public class SyncLogsController : ApiController
 	{
 		private readonly ISmartApp _smartApp;
+		public SyncLogsController() { _smartApp = Shared.SmartApp; }
 		public SyncLogsController(ISmartApp smartApp) { _smartApp = smartApp; }
 
 		/// <summary>

@@ -19,6 +19,7 @@ using System.Threading;
 using System.Timers;
 using System.Web.Http;
 using static VelvaTo.Core.Enums.Enums;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 namespace VelvaTo.Oracle
 {
@@ -47,6 +48,11 @@ namespace VelvaTo.Oracle
         public VelvaTo.Core.Interfaces.ISettingsController Settings { get; set; } = null;
         public ISageControllers SageControllers { get; set; } = null;
         VelvaTo.Core.Interfaces.ISageControllers VelvaTo.Core.Interfaces.ISmartApp.SageControllers { get => SageControllers; set => SageControllers = (ISageControllers)value; }
+        // The SQL Server part's Web API filters and licence catalogue take the app through its
+        // interface; an Oracle app has no SQL Server engine or controllers.
+        VelvaTo.SQLServer.Controllers.Engine VelvaTo.SQLServer.Interfaces.ISmartApp.Engine { get => null; set { } }
+        VelvaTo.SQLServer.Interfaces.ISageControllers VelvaTo.SQLServer.Interfaces.ISmartApp.SageControllers { get => null; set { } }
+        VelvaTo.SQLServer.Interfaces.ILicensing<License> VelvaTo.SQLServer.Interfaces.ISmartApp.Licensing { get => Licensing; set => Licensing = (ILicensing<License>)value; }
         public string PDFDestinationFolder { get; set; }
         public FrameworkControllers FrameworkControllers { get; set; }
         public WebAPIController WebAPI { get; set; }

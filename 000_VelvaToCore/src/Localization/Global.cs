@@ -31,15 +31,13 @@ namespace VelvaTo.Core.Localization
             "SELECT RegValue FROM UX_SD_Registry WHERE AppName = :p_app_name AND RegName = :p_reg_name";
 
         public static string UPDATE_REG =>
-            "MERGE INTO UX_SD_Registry r USING (SELECT :p_app_name AS AppName, :p_reg_name AS RegName, :p_reg_value AS RegValue FROM DUAL) s " +
-            "ON (r.AppName = s.AppName AND r.RegName = s.RegName) " +
-            "WHEN MATCHED THEN UPDATE SET r.RegValue = s.RegValue " +
-            "WHEN NOT MATCHED THEN INSERT (AppName, RegName, RegValue) VALUES (s.AppName, s.RegName, s.RegValue)";
+            "BEGIN UPDATE UX_SD_Registry SET RegValue = :p_reg_value WHERE AppName = :p_app_name AND RegName = :p_reg_name; " +
+            "INSERT INTO UX_SD_Registry (AppName, RegName, RegValue) SELECT :p_app_name, :p_reg_name, :p_reg_value FROM DUAL " +
+            "WHERE NOT EXISTS (SELECT 1 FROM UX_SD_Registry WHERE AppName = :p_app_name AND RegName = :p_reg_name); END;";
 
         public static string UPDATE_PROJECT =>
-            "MERGE INTO UX_SD_Projects p USING (SELECT :p_app_id AS ID, :p_app_name AS ProjectName FROM DUAL) s " +
-            "ON (p.ID = s.ID) " +
-            "WHEN MATCHED THEN UPDATE SET p.ProjectName = s.ProjectName " +
-            "WHEN NOT MATCHED THEN INSERT (ID, ProjectName) VALUES (s.ID, s.ProjectName)";
+            "BEGIN UPDATE UX_SD_Projects SET ProjectName = :p_app_name WHERE ID = :p_app_id; " +
+            "INSERT INTO UX_SD_Projects (ID, ProjectName) SELECT :p_app_id, :p_app_name FROM DUAL " +
+            "WHERE NOT EXISTS (SELECT 1 FROM UX_SD_Projects WHERE ID = :p_app_id); END;";
     }
 }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 
 namespace VelvaTo.Oracle.Attributes

@@ -127,7 +127,7 @@ namespace VelvaTo.Oracle.Controllers
             var iniFile = IniFileController.GetInstance();
             var dbParameters = (ConfigParameters)parameters;
 
-            iniFile.Write(nameof(DatabaseTypeUniversal), $"{DatabaseTypeUniversal.Oracle}");
+            iniFile.Write(nameof(ConfigParameters.DatabaseType), $"{DatabaseTypeUniversal.Oracle}");
             iniFile.Write(nameof(ConfigParameters.Host), dbParameters.Host);
             iniFile.Write(nameof(ConfigParameters.Port), $"{dbParameters.Port}");
             iniFile.Write(nameof(ConfigParameters.OracleServiceName), dbParameters.OracleServiceName);

@@ -6,6 +6,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using VelvaTo.Oracle.Views.Component;
 using VelvaTo.Oracle.Models;
+using DataGridViewSettings = VelvaTo.SQLServer.Models.DataGridViewSettings;
 
 namespace VelvaTo.Oracle.Controllers
 {

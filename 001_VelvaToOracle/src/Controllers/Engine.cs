@@ -17,6 +17,7 @@ using VelvaTo.Core.Controllers;
 using VelvaTo.Core.Utilities;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Models;
+using VelvaTo.Oracle.Utilities;
 
 namespace VelvaTo.Oracle.Controllers
 {
@@ -169,7 +170,7 @@ namespace VelvaTo.Oracle.Controllers
 			}
 
 			// For query method use
-			return OracleDataService.GetSmartConnection(_connectionString, _schema);
+			return ConectionUtility.OpenConnection(_connectionString, _schema);
 		}
 
 		public SmartResponse Initialize(object parameters)
@@ -180,7 +181,7 @@ namespace VelvaTo.Oracle.Controllers
 			try
 			{
 				//check to see if it is valid
-				string validationResult = OracleDataService.GetConfigValidation(config);
+				string validationResult = ConectionUtility.IsValidConectionParameters(config);
 				// A null result means the config is valid; any other string is returned to the
 				// caller as the reason.
 				switch(validationResult)
@@ -198,14 +199,14 @@ namespace VelvaTo.Oracle.Controllers
 				//at this point we know that the config is valid and all required settings are present
 
 				//get the connection string
-				string connectionString = OracleDataService.GetConnectionString(config);
+				string connectionString = ConectionUtility.BuildConnectionString(config);
 
 				//check the connection
 				try
 				{
 					// Opened and disposed at once only to prove the server and schema are
 					// reachable before anything is stored.
-					using(var fakeConnection = OracleDataService.GetSmartConnection(connectionString, config.Schema))
+					using(var fakeConnection = ConectionUtility.OpenConnection(connectionString, config.Schema))
 					{
 					}
 				}

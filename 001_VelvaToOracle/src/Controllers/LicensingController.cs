@@ -5,6 +5,8 @@ using VelvaTo.Core.Utilities;
 using VelvaTo.Oracle.Controllers.Base;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Utilities;
+using HTTPUtility = VelvaTo.SQLServer.Utilities.HTTPUtility;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 using System.Collections.Generic;
 using System.Management;
 using System.Net;
@@ -34,7 +36,7 @@ namespace VelvaTo.Oracle.Controllers
 
             // The appname query value is the key from LicenseUtility.GetSecretKey, and that same
             // key decrypts the response body.
-            string result = HTTPUtility.EXECUTE(Url + "/Get", $"?key={key}&appname={LicenseUtility.GetSecretKey(appName)}&ft={fiscalNumber}", "GET", "", params1, out string responseError, out string err, "application/json", 20000, SecurityProtocolType.SystemDefault);
+            string result = HTTPUtility.EXECUTE(Url + "/Get", $"key={key}&appname={LicenseUtility.GetSecretKey(appName)}&ft={fiscalNumber}", "GET", "", params1, out string responseError, out string err, "application/json", 20000, SecurityProtocolType.SystemDefault);
 
             // Any text in either error output makes the result null, whatever the response body
             // holds.
@@ -63,7 +65,7 @@ namespace VelvaTo.Oracle.Controllers
 
             // Notes go unencoded in the query string over GET, so characters such as & or # in
             // them change the request.
-            string result = HTTPUtility.EXECUTE(Url + "/SetNotes", $"?key={key}&appname={LicenseUtility.GetSecretKey(appName)}&ft={fiscalNumber}&notes={notes}", "GET", "", params1, out string responseError, out string err, "application/json", 20000, SecurityProtocolType.SystemDefault);
+            string result = HTTPUtility.EXECUTE(Url + "/SetNotes", $"key={key}&appname={LicenseUtility.GetSecretKey(appName)}&ft={fiscalNumber}&notes={notes}", "GET", "", params1, out string responseError, out string err, "application/json", 20000, SecurityProtocolType.SystemDefault);
 
             if (!string.IsNullOrWhiteSpace(responseError) || !string.IsNullOrWhiteSpace(err))
             {

@@ -1,7 +1,8 @@
 using VelvaTo.Core.Utilities;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Logging;
-using VelvaTo.Oracle.Services;
+using VelvaTo.SQLServer.Logging;
+using VelvaTo.SQLServer.Services;
 using NLog;
 using NLog.Config;
 using NLog.Layouts;

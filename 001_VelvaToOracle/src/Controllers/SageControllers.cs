@@ -1,6 +1,6 @@
 using VelvaTo.Core.Mapper;
 using VelvaTo.Oracle.Controllers.Sage;
-using VelvaTo.Oracle.Extensions;
+using VelvaTo.SQLServer.Extensions;
 using VelvaTo.Oracle.Interfaces;
 using System;
 using System.Collections.Generic;

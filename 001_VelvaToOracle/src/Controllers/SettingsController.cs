@@ -33,7 +33,7 @@ namespace VelvaTo.Oracle.Controllers
             };
 
             // 15 is passed as the command timeout argument.
-            object settings = _smartApp.DTO.ExecuteScalar(@"SELECT value FROM SmartSettings WHERE key1=@key1 AND key2=@key2", 15, parameters);
+            object settings = _smartApp.DTO.ExecuteScalar(@"SELECT value FROM SmartSettings WHERE key1=:key1 AND key2=:key2", 15, parameters);
 
             return settings;
         }
@@ -83,13 +83,13 @@ namespace VelvaTo.Oracle.Controllers
             {
                 _smartApp.DTO.CreateParameter("@key1", !String.IsNullOrEmpty(key1) ? key1 : _smartApp._appName, DbType.String),
                 _smartApp.DTO.CreateParameter("@key2", KEY2, DbType.String),
-                 OracleUtility.CreateBlob("@value", settingsAsJson),
+                 OracleUtility.CreateParameter("value", settingsAsJson),
             };
 
-            // A single statement both inserts new keys and overwrites existing ones, so saving
-            // twice does not create a duplicate row.
-            _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(@"BEGIN UPSERT INTO SmartSettings (key1, key2, value) VALUES (@key1,@key2,@value);
-END;", 15, parameters);
+            // One block both inserts new keys and overwrites existing ones, so saving twice does
+            // not create a duplicate row.
+            _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(@"BEGIN UPDATE SmartSettings SET value = :value WHERE key1 = :key1 AND key2 = :key2;
+INSERT INTO SmartSettings (key1, key2, value) SELECT :key1, :key2, :value FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM SmartSettings WHERE key1 = :key1 AND key2 = :key2); END;", 15, parameters);
         }
     }
 }

@@ -4,6 +4,7 @@ using VelvaTo.Oracle.Views.Component;
 using VelvaTo.Oracle.Views.Forms;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Utilities;
+using HTTPUtility = VelvaTo.SQLServer.Utilities.HTTPUtility;
 
 namespace VelvaTo.Oracle.Controllers
 {

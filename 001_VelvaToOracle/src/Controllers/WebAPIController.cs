@@ -7,7 +7,9 @@ using VelvaTo.Core.Utilities;
 using VelvaTo.Oracle.Filters;
 using VelvaTo.Oracle.Inerfaces;
 using VelvaTo.Oracle.Interfaces;
-using VelvaTo.Oracle.Security;
+using VelvaTo.SQLServer.Filters;
+using VelvaTo.SQLServer.Security;
+using SwaggerConfig = VelvaTo.SQLServer.SwaggerConfig;
 using VelvaTo.Oracle.Utilities;
 using System;
 using System.Collections.Generic;
@@ -152,9 +154,10 @@ namespace VelvaTo.Oracle.Controllers
                             EnableDefaultFiles = true,
                             EnableDirectoryBrowsing = false
                         });
+                        app.UseWebApi(config);
                         // Mapping the empty path matches every request that reached this point,
                         // and Run ends the pipeline, so it answers every request not handled by
-                        // the static file server above.
+                        // the static file server or the Web API above.
                         app.Map("", map =>
                         {
                             map.Run(async context =>
@@ -187,7 +190,6 @@ namespace VelvaTo.Oracle.Controllers
                                 await context.Response.WriteAsync(responseString);
                             });
                         });
-                        app.UseWebApi(config);
                     });
 
                 // conterá a url completa

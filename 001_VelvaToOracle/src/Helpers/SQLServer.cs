@@ -1,4 +1,3 @@
-using SmartApp;
 using VelvaTo.Oracle.Interfaces;
 
 namespace VelvaTo.Oracle.Helpers
@@ -8,9 +7,9 @@ namespace VelvaTo.Oracle.Helpers
         /// <summary>
         /// Returns SQLServerGC for any argument; the argument is only cast.
         /// </summary>
-        public static SageProduct GetSageProduct(ISmartApp smartAppInterface)
+        public static SmartApp.SageProduct GetSageProduct(ISmartApp smartAppInterface)
         {
-            var smartApp = (SmartApp.SmartApp) smartAppInterface;
+            var smartApp = (SmartApp) smartAppInterface;
             return SmartApp.SageProduct.SQLServerGC;
         }
     }

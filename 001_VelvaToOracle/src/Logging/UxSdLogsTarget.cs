@@ -56,13 +56,13 @@ namespace VelvaTo.Oracle.Logging
             INSERT INTO UX_SD_Logs (Key1, Key2, Value, WorkstationID, SessionID, UserAlt, DtAlt)
             VALUES (:Key1, :Key2, :Value, :WorkstationID, :SessionID, :UserAlt, :DtAlt)", 15, new IDataParameter[]
                 {
-                    OracleUtility.GetParam("Key1", RenderLogEvent(Key1, logEvent)),
-                    OracleUtility.GetParam("Key2", RenderLogEvent(Key2, logEvent)),
-                    OracleUtility.GetParam("Value", RenderLogEvent(Layout, logEvent)),
-                    OracleUtility.GetParam("WorkstationID", WorkstationID),
-                    OracleUtility.GetParam("SessionID", SessionID),
-                    OracleUtility.GetParam("UserAlt", UserAlt),
-                    OracleUtility.GetParam("DtAlt", logEvent.TimeStamp)
+                    OracleUtility.CreateParameter("Key1", RenderLogEvent(Key1, logEvent)),
+                    OracleUtility.CreateParameter("Key2", RenderLogEvent(Key2, logEvent)),
+                    OracleUtility.CreateParameter("Value", RenderLogEvent(Layout, logEvent)),
+                    OracleUtility.CreateParameter("WorkstationID", WorkstationID),
+                    OracleUtility.CreateParameter("SessionID", SessionID),
+                    OracleUtility.CreateParameter("UserAlt", UserAlt),
+                    OracleUtility.CreateParameter("DtAlt", logEvent.TimeStamp)
                 });
             }
             catch (ErpNotConnectedException)

@@ -37,7 +37,7 @@ namespace VelvaTo.Oracle.Repositories
 			return _SmartApp.DTO.ExecuteCommandCommandWithAffectedRows(
 				cmdText,
 				FILE_CMD_TIMEOUT,
-				parameters.Select(x => OracleUtility.GetParameter(x.Name, x.Value)).ToArray()
+				parameters.Select(x => OracleUtility.CreateParameter(x.Name, x.Value)).ToArray()
 			);
 		}
 
@@ -58,7 +58,7 @@ namespace VelvaTo.Oracle.Repositories
 
 					foreach(var par in parameters)
 					{
-						cmd.Parameters.Add(OracleUtility.GetParameter(par.Name, par.Value));
+						cmd.Parameters.Add(OracleUtility.CreateParameter(par.Name, par.Value));
 					}
 
 					using(var reader = cmd.ExecuteReader())

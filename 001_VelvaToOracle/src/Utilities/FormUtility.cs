@@ -8,6 +8,7 @@ using Syncfusion.WinForms.DataGrid.Enums;
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 namespace VelvaTo.Oracle.Utilities {
     public class FormUtility {

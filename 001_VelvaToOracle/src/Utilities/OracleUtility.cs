@@ -12,6 +12,7 @@ using VelvaTo.Core.Interfaces;
 using VelvaTo.Core.Models;
 using VelvaTo.Oracle.Controllers;
 using VelvaTo.Oracle.Interfaces;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
 namespace VelvaTo.Oracle.Utilities
 {
@@ -70,7 +71,7 @@ namespace VelvaTo.Oracle.Utilities
                 throw new ErpNotConnectedException("Base de datos no disponible.");
             }
 
-            return _engine.OpenConnection();
+            return _engine.GetNewConnection();
         }
 
         private static OracleCommand _createCommand(OracleConnection connection, String command, Int32 connectionTimeout)
@@ -125,8 +126,7 @@ namespace VelvaTo.Oracle.Utilities
         /// <summary>
         /// Values are bound in list order as :v0, :v1 and so on, and the column names go through
         /// EscapeIdentifier. With values {NAME, AGE} this gives "INSERT INTO T (NAME, AGE) VALUES
-        /// (::v0, ::v1) RETURNING ID INTO :NewRecordId", because the parameter name already carries
-        /// a colon.
+        /// (:v0, :v1) RETURNING ID INTO :NewRecordId".
         /// </summary>
         public long InsertReturningId(string tableName, IEnumerable<KeyValuePair<string, object>> values, string idColumn = "ID")
         {
@@ -137,7 +137,7 @@ namespace VelvaTo.Oracle.Utilities
 
             var sql = "INSERT INTO " + EscapeIdentifier(tableName) +
                       " (" + string.Join(", ", list.Select(p => EscapeIdentifier(p.Key))) +
-                      ") VALUES (" + string.Join(", ", oracleParameters.Select(p => ":" + p.ParameterName)) +
+                      ") VALUES (" + string.Join(", ", oracleParameters.Select(p => p.ParameterName)) +
                       ") RETURNING " + EscapeIdentifier(idColumn) + " INTO :NewRecordId";
 
             IDataParameter[] dataParameters = oracleParameters;
@@ -280,7 +280,7 @@ namespace VelvaTo.Oracle.Utilities
             }
         }
 
-        public Object ExecuteCommandScalar(String command, IDbDataParameter[] parameters = null)
+        public Object ExecuteCommandScalar(String command, params IDbDataParameter[] parameters)
         {
             using (var connection = _openConnection())
             using (var cmd = _createCommand(connection, command, 15))

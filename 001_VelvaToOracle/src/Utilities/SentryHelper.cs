@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using VelvaTo.Oracle.Services;
+using VelvaTo.SQLServer.Services;
 
 namespace VelvaTo.Oracle.Utilities
 {

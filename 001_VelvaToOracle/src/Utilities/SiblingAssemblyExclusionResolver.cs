@@ -41,6 +41,6 @@ namespace VelvaTo.Oracle.Utilities
         /// <summary>
         /// Assemblies/APIs que serão filtradas da seção de execução de códigos de APIs (filtro adicional ao <code>DefaultAssembliesResolver</code>)
         /// </summary>
-        private static readonly string[] s_sibling_assemblies = new string[] { "GalroVan", "SmartClientAPI" };
+        private static readonly string[] s_sibling_assemblies = new string[] { "GalroVan", "SmartClientAPI", "VelvaTo.SQLServer", "VelvaTo.SQLite" };
     }
 }

@@ -16,6 +16,9 @@ using VelvaTo.Core.Utilities;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Utilities;
 using VelvaTo.Oracle.Views;
+using License = VelvaTo.Core.Models.License;
+using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
+using LicenseView = VelvaTo.SQLServer.Views.LicenseView;
 
 namespace VelvaTo.Oracle.Controllers.Base
 {
@@ -95,7 +98,7 @@ namespace VelvaTo.Oracle.Controllers.Base
 
         public void GetSage(List<string> moduleNames)
         {
-            var sageModuleNames = new LicenseUtility(SmartApp).GetCompanyModulesList(null);
+            var sageModuleNames = new LicenseUtility(SmartApp).GetCompanyModulesList();
 
             var sageLicense = moduleNames.Where(moduleName => sageModuleNames.Any(sageModuleName => String.Equals(moduleName, sageModuleName, StringComparison.CurrentCultureIgnoreCase))).ToList();
             if (sageLicense.Any())
@@ -274,9 +277,9 @@ namespace VelvaTo.Oracle.Controllers.Base
         {
             var db = new OracleUtility(SmartApp);
             db.ExecuteCommandCommandWithAffectedRows(Global.UPDATE_REG, 15,
-                                                     OracleUtility.GetParameter(":p_app_name", appName),
-                                                     OracleUtility.GetParameter(":p_reg_name", key),
-                                                     OracleUtility.GetParameter(":p_reg_value", value));
+                                                     OracleUtility.CreateParameter(":p_app_name", appName),
+                                                     OracleUtility.CreateParameter(":p_reg_name", key),
+                                                     OracleUtility.CreateParameter(":p_reg_value", value));
         }
 
         /// <summary>
@@ -301,8 +304,8 @@ namespace VelvaTo.Oracle.Controllers.Base
             var db = new OracleUtility(SmartApp);
 
             db.ExecuteCommandCommandWithAffectedRows(Global.UPDATE_PROJECT, 15,
-                                                     OracleUtility.GetParameter(":p_app_id", id),
-                                                     OracleUtility.GetParameter(":p_app_name", appName));
+                                                     OracleUtility.CreateParameter(":p_app_id", id),
+                                                     OracleUtility.CreateParameter(":p_app_name", appName));
         }
 
         public Tuple<bool, string> Verify(string appName, string key)

@@ -68,7 +68,7 @@ namespace VelvaTo.Oracle.Controllers.Sage
                     return new SmartResponse
                     {
                         Status = HttpStatusCode.BadRequest,
-                        Data = error
+                        Data = new Newtonsoft.Json.Linq.JValue(error)
                     };
 
                 var items = GetEntities(whereClause).Cast<object>().ToList();

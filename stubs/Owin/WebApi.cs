@@ -30,6 +30,8 @@ namespace Owin
                     if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
                         request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
+                // The body is buffered, as the OWIN Web API host does, so filters and binding can each read it.
+                await request.Content.LoadIntoBufferAsync();
                 request.Properties[OwinContextKey] = context;
                 var policy = configuration.IncludeErrorDetailPolicy;
                 request.SetRequestContext(new HttpRequestContext

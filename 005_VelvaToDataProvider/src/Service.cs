@@ -53,6 +53,8 @@ namespace VelvaTo.DataProvider
             if(verifyResponse?.Status == HttpStatusCode.OK)
             {
                 SmartApp = verifyResponse.Data as ISmartApp;
+                SmartApp.xAPIKeys.AddRange(xAPIKeys);
+                SmartApp.displayErrors = displayErrors;
                 SmartApp.Init(smartAppInitParameters);
             }
             else if (Environment.UserInteractive)
@@ -63,6 +65,8 @@ namespace VelvaTo.DataProvider
                     if (configView.ShowDialog() == DialogResult.OK)
                     {
                         SmartApp = configView.SmartApp;
+                        SmartApp.xAPIKeys.AddRange(xAPIKeys);
+                        SmartApp.displayErrors = displayErrors;
                         SmartApp.Init(smartAppInitParameters);
                     }
                 }

@@ -12,8 +12,9 @@ namespace GalroVan.Universal.SelfHost
     using VelvaTo.Core.Controllers;
     using VelvaTo.DataProvider;
     using VelvaTo.DataProvider.Utilities;
-    using JaldaZo.SmartCashless.Sage;
+    using SmartDigit.SmartCashless.Sage;
     using VelvaTo.SQLServer;
+    using ServiceRunner = VelvaTo.DataProvider.ServiceRunner;
 
     public class Program
     {
@@ -134,7 +135,7 @@ namespace GalroVan.Universal.SelfHost
                     }
                 }));
             // Must run after Init so controllers read the initialised app rather than null.
-            Shared.SmartApp = DataProviderService.SmartApp;
+            GalroVan.Universal.Shared.SmartApp = DataProviderService.SmartApp;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Web.Http.Description;
 using GalroVan.Universal.SelfHost.Models;
 using VelvaTo.Core.Interfaces;
 using Newtonsoft.Json.Linq;
-using GalroVan.Universal.SelfHost.Services;
 using SmartDigit.SmartCashless.Sage;
 using VelvaTo.Core;
 

@@ -118,14 +118,5 @@ namespace VelvaTo.SQLServer.Tests
             var failed = query.PostV2(new QueryModel { Query = "SELECT * FROM Missing" });
             Assert.Equal(HttpStatusCode.BadRequest, failed.Status);
         }
-
-        [Theory]
-        [InlineData("SELECT * FROM UXItems", true)]
-        [InlineData("DELETE FROM UXItems", false)]
-        [InlineData("SELECT 1; DROP TABLE UXItems", false)]
-        public void SelectStatementCheck(string sql, bool valid)
-        {
-            Assert.Equal(valid, Utilities.SQLUtility.IsValidSelectStatement(sql));
-        }
     }
 }

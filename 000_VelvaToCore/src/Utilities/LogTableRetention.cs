@@ -78,12 +78,5 @@ namespace VelvaTo.Core.Utilities
             logger?.Info($"Log retention: {deleted} row(s) older than {cutoff:yyyy-MM-dd HH:mm:ss} deleted.");
             return deleted;
         }
-
-        /// <summary>Forgets the last run, so the next RunIfDue runs.</summary>
-        internal static void Reset()
-        {
-            lock (RunLock)
-                _lastRunUtc = null;
-        }
     }
 }

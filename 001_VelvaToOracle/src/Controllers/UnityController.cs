@@ -5,6 +5,7 @@ using VelvaTo.Oracle.Views.Forms;
 using VelvaTo.Oracle.Interfaces;
 using VelvaTo.Oracle.Utilities;
 using HTTPUtility = VelvaTo.SQLServer.Utilities.HTTPUtility;
+using ComboBox = VelvaTo.SQLServer.Views.Component.ComboBox;
 
 namespace VelvaTo.Oracle.Controllers
 {

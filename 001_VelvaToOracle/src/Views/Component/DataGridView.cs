@@ -22,11 +22,4 @@ namespace VelvaTo.Oracle.Views.Component
             }
         }
     }
-
-    /// <summary>
-    /// The combo box the views use; registered in the Unity container.
-    /// </summary>
-    public class ComboBox : System.Windows.Forms.ComboBox
-    {
-    }
 }

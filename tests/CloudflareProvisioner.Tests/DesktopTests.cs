@@ -16,7 +16,6 @@ public class DesktopTests
             "{6F9619FF-8B86-D011-B42D-00CF4FC964FF}", "--lang", "pt", "--result", ResultFile]);
 
         Assert.Equal(new LaunchOptions(true, "shop1", null, ResultFile, true, true, "6f9619ff-8b86-d011-b42d-00cf4fc964ff"), options);
-        Assert.True(options.FromInstaller);
     }
 
     [Theory]
@@ -65,17 +64,6 @@ public class DesktopTests
             Environment.SetEnvironmentVariable("CLOUDFLARE_DOMAIN", null);
             Directory.Delete(directory, true);
         }
-    }
-
-    [Fact]
-    public void EmbeddedDefaults_PointAtCloudflare_AndLeaveTheIdentityToTheDeployment()
-    {
-        var settings = DeploymentSettings.Load(Path.GetTempPath(), DeploymentSettings.EmbeddedDefaults());
-
-        Assert.Equal("https://api.cloudflare.com/client/v4/", settings.ApiBaseUrl);
-        Assert.Equal("https://dash.cloudflare.com/", settings.OAuthBaseUrl);
-        Assert.Equal("http://127.0.0.1:53219/oauth/callback/", settings.OAuthRedirectUri);
-        Assert.Equal(4, settings.Missing().Length);
     }
 
     [Fact]

@@ -64,10 +64,16 @@ namespace GalroVan.Universal.Tests
             var unknown = await Send(HttpMethod.Delete, "SmartCashless/DeleteProfile?ProfileIdOrName=Nobody");
             var noProvider = await Save("None", new { ProfileName = "X", Host = "127.0.0.1", Port = 9102 });
             var noName = await Save("NetworkTerminal", new { Host = "127.0.0.1", Port = 9102 });
+            var noBody = await Save("NetworkTerminal", null);
+            var notFitting = await Save("NetworkTerminal", new { ProfileName = "X", PortName = "/dev/ttyS1" });
+            var blankDelete = await Send(HttpMethod.Delete, "SmartCashless/DeleteProfile?ProfileIdOrName=%20");
 
             Assert.Equal((HttpStatusCode.NotFound, "Profile not found"), (unknown.Status, (string)unknown.Body["Message"]));
             Assert.Equal((HttpStatusCode.BadRequest, "No provider specified"), (noProvider.Status, (string)noProvider.Body));
             Assert.Equal((HttpStatusCode.BadRequest, "No profile name specified"), (noName.Status, (string)noName.Body));
+            Assert.Equal((HttpStatusCode.BadRequest, "Provider settings are missing"), (noBody.Status, (string)noBody.Body));
+            Assert.Equal((HttpStatusCode.BadRequest, "The settings do not fit the provider"), (notFitting.Status, (string)notFitting.Body));
+            Assert.Equal((HttpStatusCode.BadRequest, "No profile name specified"), (blankDelete.Status, (string)blankDelete.Body));
         }
 
         [Fact]
@@ -78,12 +84,14 @@ namespace GalroVan.Universal.Tests
             var payment = await Send(HttpMethod.Post, "SmartCashless/PerformTransaction", new { ProfileID = "Till 1", TransactionAmount = 12.5, CashFlow = "Plus" });
             var refund = await Send(HttpMethod.Post, "SmartCashless/PerformTransaction", new { ProfileID = "Till 1", TransactionAmount = 2, CashFlow = "Minus" });
             var unknown = await Send(HttpMethod.Post, "SmartCashless/PerformTransaction", new { ProfileID = "Till 9", TransactionAmount = 1 });
+            var noRequest = await Send(HttpMethod.Post, "SmartCashless/PerformTransaction");
 
             Assert.Equal(HttpStatusCode.OK, payment.Status);
             Assert.True((bool)payment.Body["Success"]);
             Assert.StartsWith("Payment of 12.50 approved", (string)payment.Body["Message"]);
             Assert.StartsWith("Refund of 2.00 approved", (string)refund.Body["Message"]);
             Assert.Equal((HttpStatusCode.NotFound, false, "Profile not found"), (unknown.Status, (bool)unknown.Body["Success"], (string)unknown.Body["Message"]));
+            Assert.Equal(HttpStatusCode.InternalServerError, noRequest.Status);
         }
 
         [Fact]
@@ -94,13 +102,15 @@ namespace GalroVan.Universal.Tests
             var start = await Send(HttpMethod.Post, "SmartCashless/Period?ProfileIdOrName=Till%202&TpaPeriodState=Start");
             await Send(HttpMethod.Post, "SmartCashless/PerformTransaction", new { ProfileID = "Till 2", TransactionAmount = 5, CashFlow = "Plus" });
             var stop = await Send(HttpMethod.Post, "SmartCashless/Period?ProfileIdOrName=Till%202&TpaPeriodState=Stop");
+            var unknown = await Send(HttpMethod.Post, "SmartCashless/Period?ProfileIdOrName=Till%209");
 
             Assert.Equal((HttpStatusCode.OK, true, "Period opened"), (start.Status, (bool)start.Body["Success"], (string)start.Body["Message"]));
             Assert.Equal((HttpStatusCode.OK, "Period closed: 1 transaction(s), total 5.00"), (stop.Status, (string)stop.Body["Message"]));
+            Assert.Equal((HttpStatusCode.NotFound, "Profile not found"), (unknown.Status, (string)unknown.Body["Message"]));
         }
 
         [Fact]
-        public async Task Health_answers_200_while_the_database_is_reachable_and_503_when_it_is_not()
+        public async Task Health_answers_200_with_the_database_reachable_without_it_503_and_the_profile_routes_500()
         {
             var healthy = await Send(HttpMethod.Get, "App/Health");
 
@@ -113,8 +123,12 @@ namespace GalroVan.Universal.Tests
             try
             {
                 var down = await Send(HttpMethod.Get, "App/Health");
+                var list = await Send(HttpMethod.Get, "SmartCashless/GetProfiles");
+                var save = await Save("NetworkTerminal", new { ProfileName = "Till 3", Host = "127.0.0.1", Port = 9105 });
 
                 Assert.Equal(HttpStatusCode.ServiceUnavailable, down.Status);
+                Assert.Equal(HttpStatusCode.InternalServerError, list.Status);
+                Assert.Equal((HttpStatusCode.InternalServerError, "The profile could not be saved"), (save.Status, (string)save.Body));
             }
             finally
             {

@@ -73,7 +73,7 @@ namespace VelvaTo.Oracle.Tests
             var db = (OracleUtility)app.DTO;
             Assert.True(db.CreateUXSDTables());
             db.ExecuteCommand("CREATE TABLE UXItems (ID INTEGER PRIMARY KEY, Name VARCHAR2(50))");
-            db.ExecuteCommand("INSERT INTO SdListaTabelas (bd_table_name) VALUES ('UXItems')");
+            db.ExecuteCommand("INSERT INTO SdListaTabelas (bd_table_name) VALUES ('UXItems'), ('UX Items')");
             app.SageControllers = new SageControllers(app);
             var tables = OracleApp.WithRequest(new UXTablesController(app));
 
@@ -140,11 +140,12 @@ namespace VelvaTo.Oracle.Tests
             app.LicenseSettings = LicenseUtility.LicenseSettings.First(s => s.AppName == app._appName);
             var licensing = new LicensingController(app, false);
 
+            licensing.SetLocalLicenseData(app._appName, new VelvaTo.Core.Models.License { Key = "NOT-A-LICENCE-KEY", Status = "expired" });
             Assert.Equal("NOT-A-LICENCE-KEY", licensing.GetLocalLicenseKey(app._appName));
             licensing.GetSmartDigit(false, app._appName);
 
             Assert.False(licensing.IsValidLicense);
-            Assert.Null(app.License);
+            Assert.Equal("expired", app.License.Status);
             Assert.False(licensing.Verify(app._appName, "NOT-A-LICENCE-KEY").Item1);
         }
     }

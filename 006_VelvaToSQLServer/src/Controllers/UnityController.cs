@@ -51,9 +51,6 @@ namespace VelvaTo.SQLServer.Controllers
         public static void RegisterTypes(IUnityContainer container)
         {
             container.RegisterInstance<ISmartApp>(SmartApp);
-            // This mapping comes after the instance registration for the same interface, so which
-            // of the two resolves ISmartApp depends on Unity replacing the earlier one.
-            container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
 
             container.RegisterType<ComboBox>();
             container.RegisterType<HTTPUtility>();

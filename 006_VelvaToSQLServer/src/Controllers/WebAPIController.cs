@@ -83,6 +83,7 @@ namespace VelvaTo.SQLServer.Controllers
                     configHttps.MessageHandlers.Add(new CustomLogHandler(SmartApp));
                     configHttps.Filters.Add(new AuthenticationAttribute(SmartApp.xAPIKeys));
                     configHttps.Filters.Add(new ModuleAuthorizeAttribute(new List<string>()));
+                    configHttps.Filters.Add(new SentryExceptionFilter());
 
                     // JWT bearer validation is only registered when the issuer, audience and
                     // secret are all non-blank. If any one is blank, tokens are not checked at

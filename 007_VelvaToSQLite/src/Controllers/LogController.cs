@@ -213,11 +213,11 @@ namespace VelvaTo.SQLite.Controllers
         /// </summary>
         public static void DoConfigNLogWriteToFile()
         {
-            DirectoryInfo directoryInfo = Directory.CreateDirectory("C:\\QS_DIGITALE_ERFASSUNG\\QS_DIGITALE_ERFASSUNG_HOST_NEU\\QS_Geraeteklassen_Fenritro\\Logs\\");
+            DirectoryInfo directoryInfo = Directory.CreateDirectory("Logs/");
 
             _fileTarget = new FileTarget();
             _fileTarget.Layout = "${message}";
-            _fileTarget.FileName = "C:/QS_DIGITALE_ERFASSUNG/QS_DIGITALE_ERFASSUNG_HOST_NEU/QS_Geraeteklassen_Fenritro/Logs/${shortdate}.txt";
+            _fileTarget.FileName = "Logs/${shortdate}.txt";
             _fileTarget.MaxArchiveFiles = 100;
             // 104857600 bytes is 100 * 1024 * 1024; together with the monthly archive, at most 100
             // archived files are kept.

@@ -70,17 +70,22 @@ namespace Api.Swagger {
                     // clock rather than staying fixed.
                     if (parameter.name == "Version" && parameter.@default == null)
                     {
-                        parameter.@default = Enums.SaftTypeEnum.SaftERP.ToString();
+                        parameter.@default = DefaultVersion;
+                    }
+
+                    if (parameter.name == SaftTypeParameter && parameter.@default == null)
+                    {
+                        parameter.@default = DefaultSaftType.ToString();
                     }
 
                     if (operation.operationId == "SAFT_Get" && parameter.name == "SaftSimplified" && parameter.@default == null)
                     {
-                        parameter.@default = Enums.TransmissionStatusEnum.Testing.ToString();
+                        parameter.@default = true;
                     }
 
                     if (parameter.name == "TransmissionStatus" && parameter.@default == null)
                     {
-                        parameter.@default = true;
+                        parameter.@default = DefaultTransmissionStatus.ToString();
                     }
                 }
             }

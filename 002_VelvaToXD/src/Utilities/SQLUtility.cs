@@ -684,7 +684,7 @@ END IF;
 					});
 				// Runs on every call and rewrites EntityID as VARCHAR(500) NOT NULL. Any existing
 				// NULL or over-length value makes this fail, and the method then returns false.
-				ExecuteCommand("ALTER TABLE ux_sd_extradata MODIFY COLUMN `EntityID` VARCHAR(500) NOT NULL;");
+				ExecuteCommand("ALTER TABLE UX_SD_ExtraData MODIFY COLUMN `EntityID` VARCHAR(500) NOT NULL;");
 			}
 			catch (Exception ex)
 			{ 

@@ -9,7 +9,6 @@ namespace PaymentTerminal
     public sealed class TerminalReply
     {
         public bool Approved { get; set; }
-        public string Reference { get; set; }
         public string Text { get; set; }
     }
 
@@ -23,13 +22,6 @@ namespace PaymentTerminal
         private int _periodCount;
         private decimal _periodTotal;
 
-        private Terminal(string address)
-        {
-            Address = address;
-        }
-
-        public string Address { get; }
-
         /// <summary>The device at the address; null when no address is given.</summary>
         public static Terminal At(string address)
         {
@@ -38,7 +30,7 @@ namespace PaymentTerminal
             lock (Devices)
             {
                 if (!Devices.TryGetValue(address, out var terminal))
-                    Devices[address] = terminal = new Terminal(address);
+                    Devices[address] = terminal = new Terminal();
                 return terminal;
             }
         }
@@ -62,7 +54,6 @@ namespace PaymentTerminal
                 return new TerminalReply
                 {
                     Approved = true,
-                    Reference = reference,
                     Text = (cashFlow == "+" ? "Payment" : "Refund") + " of " + Money(amount) + " approved, reference " + reference
                 };
             }

@@ -1,4 +1,4 @@
-// Stands in for the XD ERP's SDK: the company database handle (XD GC keeps its data in MariaDB/MySQL).
+// Stands in for the XD ERP's SDK: the company database handle (the ERP keeps its data in MariaDB/MySQL).
 // SQL runs for real through MySqlConnector; each call takes its own pooled connection.
 using System;
 using System.Data;

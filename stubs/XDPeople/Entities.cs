@@ -30,7 +30,6 @@ namespace XDPeople.Entities
         public string Description { get; set; }
         public int GroupId { get; set; }
         public int ItemType { get; set; }
-        public int UnitId { get; set; }
         public bool Discontinued { get; set; }
         public int Tax1 { get; set; }
         public decimal TaxRate { get; set; }
@@ -138,7 +137,6 @@ namespace XDPeople.Entities
         public string KeyId { get; set; }
         public string Description { get; set; }
         public string Symbol { get; set; }
-        public decimal ExchangeRate { get; set; } = 1;
     }
 
     public class ItemGroupBE
@@ -174,7 +172,6 @@ namespace XDPeople.Entities
     {
         public int Id { get; set; }
         public string Name { get; set; }
-        public string Email { get; set; }
         public string Password { get; set; }
         public bool IsAdmin { get; set; }
         public bool Inactive { get; set; }
@@ -250,7 +247,7 @@ namespace XDPeople.Entities
 
     public class BusinessAccount
     {
-        public enum BusinessType { CashierAccount, BankAccount }
+        public enum BusinessType { CashierAccount }
 
         public int Id { get; set; }
         public string Description { get; set; }

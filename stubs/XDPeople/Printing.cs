@@ -1,6 +1,6 @@
 // Stands in for the XD ERP's SDK: layouts and the print engine. Printing renders the document as a
 // small PDF: Export writes it to the path given in PrintingSetting.LayoutName, Print writes it to
-// the printer's spool folder (%TEMP%/XDPeople/Printers/<printer>).
+// the printer's spool folder (%TEMP%/ErpPrinters/<printer>).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,9 +12,9 @@ using XDPeople.Utils.Printing;
 
 namespace XDPeople.Utils.Printing
 {
-    public enum LayoutTypes { Invoice = 1, Receipt = 2 }
+    public enum LayoutTypes { Invoice = 1 }
 
-    public enum LayoutProjectType { Project = 1, HtmlPdf = 2 }
+    public enum LayoutProjectType { HtmlPdf = 2 }
 
     public class Layout
     {
@@ -72,7 +72,7 @@ namespace XDPeople.GC.Printing
         {
             if (document == null || layout == null || setting == null) return false;
             string printer = string.IsNullOrWhiteSpace(setting.PrinterName) ? "Default" : string.Join("_", setting.PrinterName.Split(Path.GetInvalidFileNameChars()));
-            string folder = Path.Combine(Path.GetTempPath(), "XDPeople", "Printers", printer);
+            string folder = Path.Combine(Path.GetTempPath(), "ErpPrinters", printer);
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, $"{document.Guid:N}-{DateTime.Now:yyyyMMddHHmmssfff}.pdf"), Render(document, Math.Max(1, setting.CopyNumber)));
             return true;

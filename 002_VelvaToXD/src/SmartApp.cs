@@ -53,7 +53,6 @@ namespace VelvaTo.XD
 
         public bool IsValidConfig { get; set; } = true;
         public bool IsValidLicense { get; set; }
-        public bool LicenseIsBeingChecked { get; set; }
 
         /// <summary>
         /// True only when both the configuration and the licence are valid.

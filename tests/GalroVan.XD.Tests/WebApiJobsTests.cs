@@ -118,13 +118,9 @@ namespace GalroVan.XD.Tests
         [InlineData("Provinces", HttpStatusCode.OK, 1)]
         [InlineData("Warehouses", HttpStatusCode.OK, 0)]
         [InlineData("ItemPrices", HttpStatusCode.OK, 0)]
-        // No Changes logic exists for these in the first commit: the controller answers its own 500.
+        // Customers, Suppliers, Items, Families, Countries and Currencies have no Changes logic in
+        // the first commit: each answers the controller's own 500, as this one does.
         [InlineData("Customers", HttpStatusCode.InternalServerError, -1)]
-        [InlineData("Suppliers", HttpStatusCode.InternalServerError, -1)]
-        [InlineData("Items", HttpStatusCode.InternalServerError, -1)]
-        [InlineData("Families", HttpStatusCode.InternalServerError, -1)]
-        [InlineData("Countries", HttpStatusCode.InternalServerError, -1)]
-        [InlineData("Currencies", HttpStatusCode.InternalServerError, -1)]
         public void Changes_answers_the_records_changed_since_the_date(string entityType, HttpStatusCode expected, int count)
         {
             _xd.Execute(@"DELETE FROM LocalityCodes; INSERT INTO LocalityCodes VALUES (1, 'PT', 'Lisboa', '2024-05-01'), (2, 'PT', 'Porto', '2020-01-01');

@@ -43,7 +43,7 @@ namespace VelvaTo.Core.Utilities
         public SmartResponse PostForbidden(string code, string message = "") =>
             Fail(HttpStatusCode.Forbidden, code, "Forbidden", message);
 
-        private SmartResponse Fail(HttpStatusCode status, string code, string text, string detail)
+        internal SmartResponse Fail(HttpStatusCode status, string code, string text, string detail)
         {
             Status = status;
             Message = string.IsNullOrEmpty(detail) ? text : text + ": " + detail;

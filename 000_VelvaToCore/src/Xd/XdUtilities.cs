@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using Newtonsoft.Json.Linq;
 using VelvaTo.Core.Interfaces;
 using VelvaTo.Core.Models;
 using VelvaTo.Core.Utilities;
@@ -49,15 +48,10 @@ namespace VelvaTo.Core.Helpers
         public SmartResponse Init()
         {
             if (_smartApp == null || !_smartApp.IsValidConfig || !_smartApp.IsValidLicense)
-                return Refuse(HttpStatusCode.ServiceUnavailable, "not_licensed", Localization.Global.InfoNeedValidLicense);
+                return new SmartResponse().Fail(HttpStatusCode.ServiceUnavailable, "not_licensed", Localization.Global.InfoNeedValidLicense, null);
             if (_smartApp.SageControllers == null)
-                return Refuse(HttpStatusCode.ServiceUnavailable, "not_initialized", "The application is not initialized.");
+                return new SmartResponse().Fail(HttpStatusCode.ServiceUnavailable, "not_initialized", "The application is not initialized.", null);
             return new SmartResponse { Status = HttpStatusCode.OK };
-        }
-
-        private static SmartResponse Refuse(HttpStatusCode status, string code, string message)
-        {
-            return new SmartResponse { Status = status, Message = message, Data = new JObject { ["code"] = code, ["message"] = message } };
         }
     }
 }
@@ -71,7 +65,7 @@ namespace VelvaTo.Core.Utilities
     {
         private static readonly SemaphoreSlim Gate = new SemaphoreSlim(1, 1);
 
-        public static TimeSpan Timeout { get; set; } = TimeSpan.FromMinutes(2);
+        private static readonly TimeSpan Timeout = TimeSpan.FromMinutes(2);
 
         public static T Execute<T>(Func<T> operation)
         {

@@ -42,40 +42,30 @@ namespace VelvaTo.XD.Controllers
             {
                 // Customers and suppliers are both XD entities; a zero ID leaves the key for the
                 // provider to assign.
-                cfg.CreateMap<XDE.Entity, Customer>()
-                    .ForMember(d => d.CustomerID, o => o.MapFrom(s => ToDouble(s.KeyId)))
+                cfg.CreateMap<XDE.Entity, Party>()
                     .ForMember(d => d.OrganizationName, o => o.MapFrom(s => s.Name))
                     .ForMember(d => d.FederalTaxId, o => o.MapFrom(s => s.FiscalNumber))
                     .ForMember(d => d.Telephone1, o => o.MapFrom(s => s.Phone))
                     .ForMember(d => d.AddressLine1, o => o.MapFrom(s => s.Address))
                     .ForMember(d => d.CountryID, o => o.MapFrom(s => s.Country))
                     .ForMember(d => d.ZoneID, o => o.MapFrom(s => (short)s.RegionId));
-                cfg.CreateMap<Customer, XDE.Entity>()
+                cfg.CreateMap<Party, XDE.Entity>()
+                    .ForMember(d => d.Name, o => o.MapFrom(s => s.OrganizationName))
+                    .ForMember(d => d.FiscalNumber, o => o.MapFrom(s => s.FederalTaxId))
+                    .ForMember(d => d.Phone, o => o.MapFrom(s => s.Telephone1))
+                    .ForMember(d => d.Address, o => o.MapFrom(s => s.AddressLine1))
+                    .ForMember(d => d.Country, o => o.MapFrom(s => s.CountryID))
+                    .ForMember(d => d.RegionId, o => o.MapFrom(s => (int)s.ZoneID));
+                cfg.CreateMap<XDE.Entity, Customer>().IncludeBase<XDE.Entity, Party>()
+                    .ForMember(d => d.CustomerID, o => o.MapFrom(s => ToDouble(s.KeyId)));
+                cfg.CreateMap<Customer, XDE.Entity>().IncludeBase<Party, XDE.Entity>()
                     .ForMember(d => d.KeyId, o => o.MapFrom(s => ToKey(s.CustomerID)))
-                    .ForMember(d => d.IsCustomer, o => o.MapFrom(s => true))
-                    .ForMember(d => d.Name, o => o.MapFrom(s => s.OrganizationName))
-                    .ForMember(d => d.FiscalNumber, o => o.MapFrom(s => s.FederalTaxId))
-                    .ForMember(d => d.Phone, o => o.MapFrom(s => s.Telephone1))
-                    .ForMember(d => d.Address, o => o.MapFrom(s => s.AddressLine1))
-                    .ForMember(d => d.Country, o => o.MapFrom(s => s.CountryID))
-                    .ForMember(d => d.RegionId, o => o.MapFrom(s => (int)s.ZoneID));
-                cfg.CreateMap<XDE.Entity, Supplier>()
-                    .ForMember(d => d.SupplierID, o => o.MapFrom(s => ToDouble(s.KeyId)))
-                    .ForMember(d => d.OrganizationName, o => o.MapFrom(s => s.Name))
-                    .ForMember(d => d.FederalTaxId, o => o.MapFrom(s => s.FiscalNumber))
-                    .ForMember(d => d.Telephone1, o => o.MapFrom(s => s.Phone))
-                    .ForMember(d => d.AddressLine1, o => o.MapFrom(s => s.Address))
-                    .ForMember(d => d.CountryID, o => o.MapFrom(s => s.Country))
-                    .ForMember(d => d.ZoneID, o => o.MapFrom(s => (short)s.RegionId));
-                cfg.CreateMap<Supplier, XDE.Entity>()
+                    .ForMember(d => d.IsCustomer, o => o.MapFrom(s => true));
+                cfg.CreateMap<XDE.Entity, Supplier>().IncludeBase<XDE.Entity, Party>()
+                    .ForMember(d => d.SupplierID, o => o.MapFrom(s => ToDouble(s.KeyId)));
+                cfg.CreateMap<Supplier, XDE.Entity>().IncludeBase<Party, XDE.Entity>()
                     .ForMember(d => d.KeyId, o => o.MapFrom(s => ToKey(s.SupplierID)))
-                    .ForMember(d => d.IsSuplier, o => o.MapFrom(s => true))
-                    .ForMember(d => d.Name, o => o.MapFrom(s => s.OrganizationName))
-                    .ForMember(d => d.FiscalNumber, o => o.MapFrom(s => s.FederalTaxId))
-                    .ForMember(d => d.Phone, o => o.MapFrom(s => s.Telephone1))
-                    .ForMember(d => d.Address, o => o.MapFrom(s => s.AddressLine1))
-                    .ForMember(d => d.Country, o => o.MapFrom(s => s.CountryID))
-                    .ForMember(d => d.RegionId, o => o.MapFrom(s => (int)s.ZoneID));
+                    .ForMember(d => d.IsSuplier, o => o.MapFrom(s => true));
 
                 cfg.CreateMap<XDE.DocumentCurrencyBE, Currency>()
                     .ForMember(d => d.CurrencyID, o => o.MapFrom(s => s.KeyId));

@@ -94,7 +94,7 @@ namespace VelvaTo.XD.Controllers
             // schema is included.
             AddUXTables("SELECT DISTINCT v.TABLE_NAME FROM INFORMATION_SCHEMA.VIEWS v WHERE v.TABLE_SCHEMA = DATABASE() and lower(v.TABLE_NAME) LIKE 'ux%' ORDER BY v.TABLE_NAME", UXViews);
 
-            // This is the only controller built without SmartApp.
+            // Built without SmartApp, like User.
             RepositoriesMappingProfile = new RepositoriesMappingProfileController();
         }
 

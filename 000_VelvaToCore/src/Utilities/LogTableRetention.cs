@@ -55,9 +55,6 @@ namespace VelvaTo.Core.Utilities
             switch (dialect)
             {
                 case LogTableDialect.SqlServer:
-                    sql = "DELETE FROM Logs WHERE LogDate < @cutoff";
-                    name = "@cutoff";
-                    break;
                 case LogTableDialect.Sqlite:
                     sql = "DELETE FROM Logs WHERE LogDate < @cutoff";
                     name = "@cutoff";

@@ -19,8 +19,6 @@ namespace VelvaTo.SQLServer.Interfaces
         List<string> _serviceDependencies { get; set; }
         object Parameters { get; set; }
         bool SelfHostAPI { get; set; }
-        List<string> xAPIKeys { get; set; }
-        bool displayErrors { get; set; }
         bool IsInitialized { get; }
         bool LicenseIsBeingChecked { get; set; }
         bool SageApiNeedsRestart { get; set; }

@@ -10,12 +10,10 @@ namespace VelvaTo.SQLite.Interfaces
     public interface ISmartApp : Core.Interfaces.ISmartApp
     {
         string _appVersion { get; set; }
-        bool displayErrors { get; set; }
         object Parameters { get; set; }
         string _machineID { get; set; }
         string _serviceName { get; set; }
         List<string> _serviceDependencies { get; set; }
-        List<string> xAPIKeys { get; set; }
         bool SelfHostAPI { get; set; }
         int _apiPort { get; set; }
         string _apiProtocol { get; set; }

@@ -56,8 +56,8 @@ namespace VelvaTo.DataProvider.Forms.UserControls
         }
 
         /// <summary>
-        /// Verifies the settings with the provider's engine. On success they are stored, under the
-        /// provider's keys and the DatabaseType key the start reads, and Data holds the app;
+        /// Verifies the settings with the provider's engine. On success the provider stores them
+        /// (its keys, DatabaseType among them, are the ones the start reads) and Data holds the app;
         /// otherwise the engine's status comes back with its text in Message.
         /// </summary>
         public static SmartResponse VerifyCore(string appName, ConfigParameters parameters)
@@ -71,7 +71,6 @@ namespace VelvaTo.DataProvider.Forms.UserControls
             }
 
             ConfigController.SetLocalConfig(parameters);
-            IniFileController.GetInstance().Write("DatabaseType", parameters.DatabaseType.ToString());
             return new SmartResponse { Status = HttpStatusCode.OK, Message = response.Data as string, Data = smartApp };
         }
     }

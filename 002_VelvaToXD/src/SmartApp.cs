@@ -74,7 +74,6 @@ namespace VelvaTo.XD
             _appName = appName;
             _appVersion = appVersion;
             Engine = new Engine(this);
-            ShutdownApplication += (sender, e) => { };
 
             // File logging comes first, so failures before the database is open are recorded.
             LogController = new LogController(this);
@@ -94,14 +93,13 @@ namespace VelvaTo.XD
             if (IsValidConfig)
                 InitXD(canShowMessages);
 
+            // This holder and Shared.SmartApp are set before the Web API starts, so its first
+            // requests find this instance.
+            UnityController.SmartApp = this;
             if (IsInitialized)
             {
                 SageControllers = new SageControllers(this);
-
-                // Both holders are set before the Web API starts, so its first requests find this
-                // instance.
                 Shared.SmartApp = this;
-                UnityController.SmartApp = this;
 
                 if (SelfHostAPI)
                     WebAPI = new WebAPIController(this);
@@ -119,7 +117,6 @@ namespace VelvaTo.XD
                 Engine.LicenseCheckTimer.Start();
             }
 
-            UnityController.SmartApp = this;
             UnityController.RegisterTypes();
         }
 

@@ -1,9 +1,17 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VelvaTo.Core.Controllers;
 using VelvaTo.Core.Localization;
+using VelvaTo.Core.Models;
+using VelvaTo.SQLite.Utilities;
 using Xunit;
 
 namespace GalroVan.Universal.Tests
@@ -35,6 +43,34 @@ namespace GalroVan.Universal.Tests
             Assert.Equal(1L, UniversalService.Scalar(db, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'Logs'"));
             var refusal = Global.InfoVerifyLicenseAddon + " " + UniversalService.AppName + " " + Global.InfoLicense;
             Assert.Equal(1L, UniversalService.Scalar(db, $"SELECT COUNT(*) FROM Logs WHERE ApplicationName = '{UniversalService.AppName}' AND Message = '{refusal}'"));
+        }
+
+        [Fact]
+        public void With_the_last_licence_stored_for_the_exe_the_service_hosts_its_Web_API_behind_the_module_gate_and_the_API_key()
+        {
+            var db = UniversalService.CreateDatabase(_folder.Directory, "licensed.db");
+            // The key and the last licence received, kept as 007's LicensingController keeps them.
+            var license = JsonConvert.SerializeObject(new License { Key = "L-1", Status = "active", Productname = UniversalService.AppName, ProductID = 18 });
+            UniversalService.Scalar(db, SQLUtility.AppTablesSchema + $@"INSERT INTO settings VALUES ('{UniversalService.AppName}', '{Global.Key2LicenseKey}', 'L-1'),
+                ('{UniversalService.AppName}', '{Global.Key2LicenseData}', '{Convert.ToBase64String(Encoding.UTF8.GetBytes(license))}');");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllLines(_folder.IniPath, new[] { "DatabaseType=SQLite", "PathToDatabase=" + db, "Key19=true", "Key20=" + port, "ApiNamespaces=KEY1" });
+            HttpStatusCode Get(string apiKey)
+            {
+                using (var client = new HttpClient())
+                {
+                    client.DefaultRequestHeaders.Add("x-api-key", apiKey);
+                    return client.GetAsync($"http://127.0.0.1:{port}/v2/Framework/LicenseKey").Result.StatusCode;
+                }
+            }
+            var answers = new HttpStatusCode[0];
+
+            _folder.RunService(until: "Running method", whileRunning: () => answers = new[] { Get("KEY1"), Get("KEY2") });
+
+            Assert.Equal(new[] { HttpStatusCode.OK, HttpStatusCode.Unauthorized }, answers);
         }
 
         [Fact]

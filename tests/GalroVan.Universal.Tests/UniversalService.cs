@@ -22,7 +22,7 @@ namespace GalroVan.Universal.Tests
     /// </summary>
     public sealed class UniversalService : IDisposable
     {
-        public const string AppName = "SmartCashless API";
+        public const string AppName = "SmartCashless API v2";
 
         public UniversalService()
         {
@@ -89,7 +89,7 @@ namespace GalroVan.Universal.Tests
     /// </summary>
     public sealed class ServiceFolder : IDisposable
     {
-        public const string Exe = "SmartCashless API.exe";
+        public const string Exe = "SmartCashless API v2.exe";
 
         public ServiceFolder()
         {
@@ -104,15 +104,16 @@ namespace GalroVan.Universal.Tests
         }
 
         public string Directory { get; }
-        public string IniPath => Path.Combine(Directory, "SmartCashless API.ini");
+        public string IniPath => Path.Combine(Directory, "SmartCashless API v2.ini");
         public string ExeConfigPath => Path.Combine(Directory, Exe + ".config");
 
         /// <summary>
         /// Runs mono-service's program on the exe (its shell wrapper splits the name at the space) and
-        /// ends the process once the runner prints "Finish", or after a minute: under mono-service
+        /// ends the process once the runner prints <paramref name="until"/> ("Finish"; with
+        /// <paramref name="whileRunning"/> called first), or after a minute: under mono-service
         /// the service's Stop() only calls OnStop, the host waits for a signal.
         /// </summary>
-        public string RunService(string arguments = "")
+        public string RunService(string arguments = "", string until = "Finish", Action whileRunning = null)
         {
             var monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
             // mono-service will not start while its lock file names a process (a killed run leaves it).
@@ -132,14 +133,20 @@ namespace GalroVan.Universal.Tests
                 process.OutputDataReceived += (sender, e) =>
                 {
                     lock (output) output.AppendLine(e.Data);
-                    if (e.Data == "Finish") finished.Set();
+                    if (e.Data == until) finished.Set();
                 };
                 process.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
-                finished.Wait(TimeSpan.FromMinutes(1));
-                if (!process.HasExited) process.Kill();
-                process.WaitForExit();
+                try
+                {
+                    if (finished.Wait(TimeSpan.FromMinutes(1))) whileRunning?.Invoke();
+                }
+                finally
+                {
+                    if (!process.HasExited) process.Kill();
+                    process.WaitForExit();
+                }
                 lock (output) return output.ToString();
             }
         }

@@ -22,7 +22,7 @@ namespace VelvaTo.Oracle.Tests
     /// </summary>
     internal static class OracleApp
     {
-        internal const string AppName = "SmartCashless API";
+        internal const string AppName = "SmartCashless API v2";
 
         internal static SmartApp Start(string appName = AppName)
         {

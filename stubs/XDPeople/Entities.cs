@@ -4,6 +4,15 @@ using System.Collections.Generic;
 
 namespace XDPeople.Entities
 {
+    /// <summary>
+    /// A record whose table carries the date it was last created or changed (DtAlt); the providers
+    /// set it when they save one.
+    /// </summary>
+    internal interface IChangeDated
+    {
+        DateTime DtAlt { get; set; }
+    }
+
     /// <summary>A customer and/or supplier record.</summary>
     public class Entity
     {
@@ -21,9 +30,10 @@ namespace XDPeople.Entities
         public string City { get; set; }
         public string Country { get; set; }
         public int RegionId { get; set; }
+        public DateTime DtAlt { get; set; }
     }
 
-    public class ItemBE
+    public class ItemBE : IChangeDated
     {
         public int Id { get; set; }
         public string KeyId { get; set; }
@@ -43,6 +53,7 @@ namespace XDPeople.Entities
         public decimal RetailPrice2 { get; set; }
         public decimal RetailPrice3 { get; set; }
         public ItemAttributeInfo AttributeInfo { get; set; } = new ItemAttributeInfo();
+        public DateTime DtAlt { get; set; }
     }
 
     public class ItemAttributeInfo
@@ -131,18 +142,20 @@ namespace XDPeople.Entities
         public decimal TaxTotalAmount { get; set; }
     }
 
-    public class DocumentCurrencyBE
+    public class DocumentCurrencyBE : IChangeDated
     {
         public int Id { get; set; }
         public string KeyId { get; set; }
         public string Description { get; set; }
         public string Symbol { get; set; }
+        public DateTime DtAlt { get; set; }
     }
 
-    public class ItemGroupBE
+    public class ItemGroupBE : IChangeDated
     {
         public int Id { get; set; }
         public string Description { get; set; }
+        public DateTime DtAlt { get; set; }
     }
 
     public class ItemUnitBE
@@ -204,11 +217,12 @@ namespace XDPeople.Entities
         public string Description { get; set; }
     }
 
-    public class XConfigCountryBE
+    public class XConfigCountryBE : IChangeDated
     {
         public int Id { get; set; }
         public string KeyId { get; set; }
         public string Description { get; set; }
+        public DateTime DtAlt { get; set; }
     }
 
     public class XConfigDocumentTypeBE
@@ -234,10 +248,11 @@ namespace XDPeople.Entities
         public int RegionId { get; set; }
     }
 
-    public class WarehouseBE
+    public class WarehouseBE : IChangeDated
     {
         public int Id { get; set; }
         public string Description { get; set; }
+        public DateTime DtAlt { get; set; }
     }
 
     public class EmailSettings

@@ -1,5 +1,6 @@
 // Stands in for the XD ERP's SDK: the entity providers. They keep what they are given in the
-// ERP's caches (GlobalVars), assign ids to new records and hand the records back.
+// ERP's caches (GlobalVars), assign ids to new records, date what they save (DtAlt) and hand the
+// records back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,13 +50,13 @@ namespace XDPeople.Data
                 if (isNew && _getId(entity) == 0)
                     _setId(entity, store.Select(_getId).DefaultIfEmpty(0).Max() + 1);
                 int index = IndexOf(store, entity);
+                if (isNew ? index >= 0 : index < 0) return false;
+                if (entity is IChangeDated dated) dated.DtAlt = DateTime.Now;
                 if (isNew)
                 {
-                    if (index >= 0) return false;
                     store.Add(entity);
                     return true;
                 }
-                if (index < 0) return false;
                 // A record saved again keeps the id it was given.
                 if (_getId(entity) == 0) _setId(entity, _getId(store[index]));
                 store[index] = entity;
@@ -106,6 +107,7 @@ namespace XDPeople.Data
                 }
                 if (entities.TryGetValue(entity.KeyId, out var existing) == isNew) return false;
                 if (entity.Guid == Guid.Empty) entity.Guid = existing?.Guid ?? Guid.NewGuid();
+                entity.DtAlt = DateTime.Now;
                 entities[entity.KeyId] = entity;
                 return true;
             }

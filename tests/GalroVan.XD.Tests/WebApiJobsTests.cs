@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using VelvaTo.Core.Models;
 using XDPeople.Data;
 using XDPeople.Data.Document;
@@ -46,7 +48,7 @@ namespace GalroVan.XD.Tests
             {
                 case "v2/Customer/": return ((Customer)Sage.Customer.Post(new Customer { OrganizationName = "Cliente" }).Data).CustomerID.ToString();
                 case "v2/Supplier/": Sage.Supplier.Post(new Supplier { SupplierID = 500, OrganizationName = "Fornecedor" }); return "500";
-                case "v2/Item/": Sage.Item.Post(new Item { ItemID = "ART1", Description = "Artigo" }); return "ART1";
+                case "v2/Item/": Sage.Item.Post(new Item { ItemID = "ART1", Description = "Artigo", FamilyID = 1 }); return "ART1";
                 case "v1/Family/": Sage.Family.Post(new Family { FamilyID = 70, Description = "Família" }); return "70";
                 case "v1/Currency/": Sage.Currency.Post(new Currency { CurrencyID = "USD", Description = "Dólar" }); return "USD";
                 case "v1/Payment/": Sage.Payment.Post(new Payment { PaymentID = 50, Description = "30 dias", IncrementDays = 30 }); return "50";
@@ -114,25 +116,78 @@ namespace GalroVan.XD.Tests
         }
 
         [Theory]
-        [InlineData("Localities", HttpStatusCode.OK, 1)]
-        [InlineData("Provinces", HttpStatusCode.OK, 1)]
-        [InlineData("Warehouses", HttpStatusCode.OK, 0)]
-        [InlineData("ItemPrices", HttpStatusCode.OK, 0)]
-        // Customers, Suppliers, Items, Families, Countries and Currencies have no Changes logic in
-        // the first commit: each answers the controller's own 500, as this one does.
-        [InlineData("Customers", HttpStatusCode.InternalServerError, -1)]
-        public void Changes_answers_the_records_changed_since_the_date(string entityType, HttpStatusCode expected, int count)
+        [InlineData("Localities")]
+        [InlineData("Provinces")]
+        public void Changes_answers_the_records_changed_since_the_date(string entityType)
         {
             _xd.Execute(@"DELETE FROM LocalityCodes; INSERT INTO LocalityCodes VALUES (1, 'PT', 'Lisboa', '2024-05-01'), (2, 'PT', 'Porto', '2020-01-01');
                 DELETE FROM ProvinceCodes; INSERT INTO ProvinceCodes VALUES ('11', 'PT', 'Lisboa', '2024-05-01'), ('13', 'PT', 'Porto', '2020-01-01');");
 
             var (status, body) = _xd.Get($"Changes?EntityType={entityType}&SinceDate=2024-01-01");
 
-            Assert.Equal(expected, status);
-            if (count >= 0)
-                Assert.Equal(count, body.Count());
-            else
-                Assert.Contains("Method 'Changes' not found", (string)body);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal("Lisboa", (string)body.Single()[entityType == "Localities" ? "LocalityName" : "ProvinceName"]);
+        }
+
+        private (HttpStatusCode Status, JToken Body) Changes(string entityType, DateTime since)
+            => _xd.Get($"Changes?EntityType={entityType}&SinceDate={since:yyyy-MM-ddTHH:mm:ss.fffffff}");
+
+        [Fact]
+        public void Changes_of_customers_answers_only_the_one_changed_since_the_date()
+        {
+            var first = (Customer)Sage.Customer.Post(new Customer { OrganizationName = "Primeiro" }).Data;
+            var second = (Customer)Sage.Customer.Post(new Customer { OrganizationName = "Segundo" }).Data;
+            Thread.Sleep(20);
+            var since = DateTime.Now;
+            Thread.Sleep(20);
+            try
+            {
+                second.OrganizationName = "Segundo, alterado";
+                Assert.Equal(HttpStatusCode.OK, Sage.Customer.Patch(second).Status);
+
+                var (status, body) = Changes("Customers", since);
+
+                Assert.Equal(HttpStatusCode.OK, status);
+                Assert.Equal(new[] { (second.CustomerID, "Segundo, alterado") }, body.Select(c => ((double)c["CustomerID"], (string)c["OrganizationName"])));
+            }
+            finally
+            {
+                Sage.Customer.Delete(first.CustomerID);
+                Sage.Customer.Delete(second.CustomerID);
+            }
+        }
+
+        [Theory]
+        [InlineData("Suppliers", "v2/Supplier/", "SupplierID")]
+        [InlineData("Items", "v2/Item/", "ItemID")]
+        [InlineData("ItemPrices", "v2/Item/", "ItemID")]
+        [InlineData("Families", "v1/Family/", "FamilyID")]
+        [InlineData("Currencies", "v1/Currency/", "CurrencyID")]
+        [InlineData("Countries", "v2/Country/", "CountryID")]
+        public void Changes_answers_the_record_made_since_the_date_in_its_API_model(string entityType, string route, string idField)
+        {
+            var since = DateTime.Now;
+            var id = Create(route);
+            try
+            {
+                var (status, body) = Changes(entityType, since);
+
+                Assert.Equal(HttpStatusCode.OK, status);
+                Assert.Equal(new[] { id }, body.Select(r => (string)r[idField]).Distinct());
+            }
+            finally
+            {
+                _xd.Send(HttpMethod.Delete, route + id);
+            }
+        }
+
+        [Fact]
+        public void Changes_answers_an_empty_list_when_nothing_changed_since_the_date()
+        {
+            var (status, body) = Changes("Warehouses", new DateTime(2024, 1, 1));
+
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Empty(body);
         }
 
         /// <summary>A sales invoice (FT) or a stock document (GT) of two lines' worth, saved through the connector; its number.</summary>

@@ -128,6 +128,9 @@ namespace VelvaTo.XD.Controllers
                 cfg.CreateMap<Country, XDE.XConfigCountryBE>()
                     .ForMember(d => d.KeyId, o => o.MapFrom(s => s.CountryID));
 
+                cfg.CreateMap<XDE.WarehouseBE, Warehouse>()
+                    .ForMember(d => d.WarehouseID, o => o.MapFrom(s => s.Id));
+
                 cfg.CreateMap<XDE.ItemUnitBE, UnitOfMeasure>()
                     .ForMember(d => d.UnitOfMeasureID, o => o.MapFrom(s => s.Id.ToString(CultureInfo.InvariantCulture)));
                 cfg.CreateMap<UnitOfMeasure, XDE.ItemUnitBE>()

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using XDPeople.Extensions;
 using XDPeople.Stock.Obj;
 using XDPeople.Sales.Obj;
@@ -32,6 +34,15 @@ namespace VelvaTo.XD.Controllers
         public IEnumerable<TDestination> MapListSafe<TSource, TDestination>(IEnumerable<TSource> list)
         {
             return VelvaTo.XD.Extensions.MapperSafeExtensions.MapListSafe<TSource, TDestination>(Configuration.CreateMapper(), list);
+        }
+
+        /// <summary>
+        /// The records of an ERP list created or changed on or after <paramref name="sinceDate"/>
+        /// (the change date the ERP keeps on each record, DtAlt), mapped to the API model.
+        /// </summary>
+        public List<TDestination> MapChanges<TSource, TDestination>(IEnumerable<TSource> list, Func<TSource, DateTime> changeDate, DateTime sinceDate)
+        {
+            return Configuration.CreateMapper().Map<List<TDestination>>(list.Where(record => changeDate(record) >= sinceDate).ToList());
         }
     }
 }

@@ -189,5 +189,11 @@ namespace VelvaTo.XD.Controllers.Sage
                 return new SmartResponse().DeleteFailed(Entity, id.ToString(), e.Message);
             }
         }
+
+        /// <summary>The countries created or changed since SinceDate (read by ChangesController).</summary>
+        public static List<VelvaTo.Core.Models.Country> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<XConfigCountryBE, VelvaTo.Core.Models.Country>(GlobalVars.GlobalListCountries, x => x.DtAlt, SinceDate);
+        }
     }
 }

@@ -200,5 +200,11 @@ namespace VelvaTo.XD.Controllers.Sage
                     ex.Message);
             }
         }
+
+        /// <summary>The currencies created or changed since SinceDate (read by ChangesController).</summary>
+        public static List<Currency> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<DocumentCurrencyBE, Currency>(GlobalVars.GlobalCurrencyList, x => x.DtAlt, SinceDate);
+        }
     }
 }

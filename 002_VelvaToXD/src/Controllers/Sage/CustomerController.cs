@@ -200,5 +200,11 @@ namespace VelvaTo.XD.Controllers.Sage
                 return new SmartResponse().DeleteFailed(Entity, id.ToString(), ex.Message);
             }
         }
+
+        /// <summary>The customers created or changed since SinceDate (read by ChangesController).</summary>
+        public static List<Customer> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<Entity, Customer>(GlobalVars.GlobalListEntity.Where(x => x.IsCustomer), x => x.DtAlt, SinceDate);
+        }
     }
 }

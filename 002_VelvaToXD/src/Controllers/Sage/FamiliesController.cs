@@ -171,5 +171,11 @@ namespace VelvaTo.XD.Controllers.Sage
                 return new SmartResponse().DeleteFailed(Entity, id.ToString(), ex.Message);
             }
         }
+
+        /// <summary>The families created or changed since SinceDate (read by ChangesController).</summary>
+        public static List<Family> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<ItemGroupBE, Family>(GlobalVars.GlobalListItemGroups, x => x.DtAlt, SinceDate);
+        }
     }
 }

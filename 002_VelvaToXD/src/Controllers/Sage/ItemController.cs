@@ -329,5 +329,14 @@ namespace VelvaTo.XD.Controllers.Sage
 
             return value;
         }
+
+        /// <summary>
+        /// The items created or changed since SinceDate (read by ChangesController), of the list
+        /// GetList serves.
+        /// </summary>
+        public static List<Core.Models.Item> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<XDPeople.Entities.ItemBE, Core.Models.Item>(GlobalVars.GlobalListItemBE.Where(w => w.GroupId != 0), x => x.DtAlt, SinceDate);
+        }
     }
 }

@@ -3,6 +3,7 @@ using NLog;
 using VelvaTo.XD.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace VelvaTo.XD.Controllers.Sage
 {
@@ -18,17 +19,13 @@ namespace VelvaTo.XD.Controllers.Sage
         }
 
         /// <summary>
-        /// Static, so it ignores the instance's SmartApp and uses the passed smartApp. SinceDate is
-        /// not yet read, so the result is always an empty list.
+        /// Static, so it ignores the instance's SmartApp and uses the passed smartApp. The sale
+        /// prices of the items created or changed since SinceDate (read by ChangesController).
         /// </summary>
         public static List<Core.Models.SalePrice> Changes(ISmartApp smartApp, DateTime SinceDate)
         {
-            List<Core.Models.SalePrice> allLocalChanges = new List<Core.Models.SalePrice>();
-            
-            // The mapper is created but not yet used.
-            IMapper Mapper = smartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper();
-
-            return allLocalChanges;
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<XDPeople.Entities.ItemBE, Core.Models.Item>(XDPeople.Utils.GlobalVars.GlobalListItemBE, x => x.DtAlt, SinceDate)
+                .SelectMany(item => item.SalePrices).ToList();
         }
     }
 }

@@ -193,5 +193,11 @@ namespace VelvaTo.XD.Controllers.Sage
                     ex.Message);
             }
         }
+
+        /// <summary>The suppliers created or changed since SinceDate (read by ChangesController).</summary>
+        public static System.Collections.Generic.List<Supplier> Changes(ISmartApp smartApp, DateTime SinceDate)
+        {
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<Entity, Supplier>(GlobalVars.GlobalListEntity.Where(x => x.IsSuplier), x => x.DtAlt, SinceDate);
+        }
     }
 }

@@ -32,13 +32,10 @@ namespace VelvaTo.XD.Controllers.Sage
         #endregion
 
         #region public
+        /// <summary>The warehouses created or changed since SinceDate (read by ChangesController).</summary>
         public static List<Core.Models.Warehouse> Changes(VelvaTo.XD.Interfaces.ISmartApp smartApp, DateTime SinceDate)
         {
-            var DBlist = new List<Core.Models.Warehouse>();
-
-            var mapper = smartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper();
-
-            return DBlist;
+            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<XDPeople.Entities.WarehouseBE, Core.Models.Warehouse>(XDPeople.Utils.GlobalVars.GlobalListWarehouses, x => x.DtAlt, SinceDate);
         }
         #endregion
 

@@ -136,9 +136,9 @@ namespace GalroVan.Universal.Tests
             var sqlServer = new VelvaTo.SQLServer.Utilities.SiblingAssemblyExclusionResolver().GetAssemblies().Select(a => a.GetName().Name).ToList();
             var oracle = new VelvaTo.Oracle.Utilities.SiblingAssemblyExclusionResolver().GetAssemblies().Select(a => a.GetName().Name).ToList();
 
-            Assert.Equal(new[] { "SmartCashless API v2", "VelvaTo.SQLite" }, sqlite.Where(n => n == "SmartCashless API v2" || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
-            Assert.Equal(new[] { "SmartCashless API v2", "VelvaTo.SQLServer" }, sqlServer.Where(n => n == "SmartCashless API v2" || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
-            Assert.Equal(new[] { "SmartCashless API v2", "VelvaTo.Oracle" }, oracle.Where(n => n == "SmartCashless API v2" || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
+            Assert.Equal(new[] { UniversalService.AppName, "VelvaTo.SQLite" }, sqlite.Where(n => n == UniversalService.AppName || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
+            Assert.Equal(new[] { UniversalService.AppName, "VelvaTo.SQLServer" }, sqlServer.Where(n => n == UniversalService.AppName || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
+            Assert.Equal(new[] { UniversalService.AppName, "VelvaTo.Oracle" }, oracle.Where(n => n == UniversalService.AppName || n.StartsWith("VelvaTo.S") || n == "VelvaTo.Oracle").OrderBy(n => n));
         }
     }
 }

@@ -19,12 +19,14 @@ namespace VelvaTo.XD.Controllers.Sage
         }
 
         /// <summary>
-        /// Static, so it ignores the instance's SmartApp and uses the passed smartApp. The sale
-        /// prices of the items created or changed since SinceDate (read by ChangesController).
+        /// Static, with the signature ChangesController calls. The sale prices of the items created
+        /// or changed since SinceDate, mapped by a profile that skips the items' stock, as
+        /// ItemController.GetList builds one, since only the prices are kept.
         /// </summary>
         public static List<Core.Models.SalePrice> Changes(ISmartApp smartApp, DateTime SinceDate)
         {
-            return smartApp.SageControllers.RepositoriesMappingProfile.MapChanges<XDPeople.Entities.ItemBE, Core.Models.Item>(XDPeople.Utils.GlobalVars.GlobalListItemBE, x => x.DtAlt, SinceDate)
+            return new RepositoriesMappingProfileController { ItemSkipStock = true }
+                .MapChanges<XDPeople.Entities.ItemBE, Core.Models.Item>(XDPeople.Utils.GlobalVars.GlobalListItemBE, x => x.DtAlt, SinceDate)
                 .SelectMany(item => item.SalePrices).ToList();
         }
     }

@@ -113,7 +113,7 @@ namespace VelvaTo.Oracle.Controllers
 
                 string imageOutName = fileDir + @"\" + fileName + "_temp";
 
-                ResizeProportionallyBitmap(image, int.Parse(Math.Round(((scalePercent / 100) * image.Width), 0).ToString()), int.Parse(Math.Round(((scalePercent / 100) * image.Height), 0).ToString())).Save(imageOutName);
+                ResizeProportionallyBitmap(image, int.Parse(Math.Round(((scalePercent / 100) * image.Width), 0).ToString()), int.Parse(Math.Round(((scalePercent / 100) * image.Height), 0).ToString())).Save(imageOutName, System.Drawing.Imaging.ImageFormat.Bmp);
 
                 // The source must be disposed before its file is deleted, since Image.FromFile
                 // keeps the file locked.

@@ -8,7 +8,7 @@ namespace VelvaTo.Oracle.CustomAttributes
     {
         public FormatAttribute(string format)
         {
-            Format = "#" + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
+            Format = format;
         }
 
         public string Format { get; }

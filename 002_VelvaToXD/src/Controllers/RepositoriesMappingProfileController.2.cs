@@ -97,6 +97,10 @@ namespace VelvaTo.XD.Controllers
             var listSalePrices = new List<Core.Models.SalePrice>();
             ItemBE matchingItem = new XDPeople.Data.ItemProvider(_DbContext)
                 .Get(itemId);
+            if (matchingItem == null)
+            {
+                return listSalePrices;
+            }
 
             var attributesEnabled = matchingItem?.AttributeInfo?.AttributePriceInfo?.HasPrices;
 
@@ -444,6 +448,7 @@ namespace VelvaTo.XD.Controllers
                                         // rate.
                                         documentTaxes.Add(key, new XDPeople.Entities.TaxValue
                                         {
+                                            Id = Convert.ToInt32(entryTax.TaxGroupId),
                                             TaxCode = entryTax.TaxCode,
                                             Tax = Convert.ToDecimal(entryTax.TaxRate),
                                             TaxAmount = Convert.ToDecimal(entryTax.TotalAmount),

@@ -47,6 +47,7 @@ namespace VelvaTo.XD.Controllers.Sage
             }
             catch (AutoMapper.AutoMapperMappingException exr)
             {
+                var failMessage = exr.Message;
                 while (exr != null)
                 {
                     Console.WriteLine("=== ERROR ===");
@@ -54,7 +55,7 @@ namespace VelvaTo.XD.Controllers.Sage
                     Console.WriteLine(exr.StackTrace);
                     exr = exr.InnerException as AutoMapper.AutoMapperMappingException;
                 }
-                return null;
+                return new SmartResponse().GetFailed(Entity, failMessage);
             }
             catch (Exception e)
             {

@@ -672,6 +672,11 @@ namespace VelvaTo.XD.Controllers.Sage
                 var key = new DocumentIdentifier(xdDocType.Id, series, Convert.ToInt32(transDocNumber));
                 T item = Get<T>(documentType, ref itemTransactionDocument, provider, key);
 
+                if (itemTransactionDocument == null)
+                {
+                    return new SmartResponse().NotFound(Entity, $"TransDoc: {transDoc}. TransSerial: {transSerial}. TransDocNumber: {transDocNumber}");
+                }
+
                 return new SmartResponse
                 {
                     Status = System.Net.HttpStatusCode.OK,
@@ -722,6 +727,11 @@ namespace VelvaTo.XD.Controllers.Sage
                 }
 
                 T item = Get<T>(documentType, ref itemTransactionDocument, provider, key);
+
+                if (itemTransactionDocument == null)
+                {
+                    return new SmartResponse().NotFound(Entity, $"TransDoc: " + transDoc + ". TransSerial: " + transSerial + ". ContractReferenceNumber: " + contractReferenceNumber);
+                }
 
                 return new SmartResponse
                 {

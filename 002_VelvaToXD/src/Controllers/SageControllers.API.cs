@@ -66,6 +66,7 @@ namespace VelvaTo.XD.Controllers
             Currency = new CurrencyController(SmartApp);
             UnitOfMeasure = new UnitOfMeasureController(SmartApp);
             Supplier = new SupplierController(SmartApp);
+            Warehouse = new WarehouseController(SmartApp);
             Customer = new CustomerController(SmartApp);
             Salesman = new SalesmanController(SmartApp);
             Payment = new PaymentController(SmartApp);
@@ -76,6 +77,7 @@ namespace VelvaTo.XD.Controllers
             TaxGroup = new TaxGroupController(SmartApp);
             ItemTransaction = new ItemTransactionController(SmartApp);
             LocalityCode = new LocalityCodeController(SmartApp);
+            ProvinceCode = new ProvinceCodeController(SmartApp);
             Zone = new ZoneController(SmartApp);
             Country = new CountryController(SmartApp);
             Color = new ColorController(SmartApp);

@@ -11,9 +11,9 @@ namespace VelvaTo.XD.CustomAttributes
 
         public FormatAttribute(string format)
         {
-            // The currency symbol comes from the culture that is current when the attribute
+            // The format string is stored as given when the attribute
             // instance is created.
-            this.Format = "#,0.0000 " + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
+            this.Format = format;
         }
     }
 }

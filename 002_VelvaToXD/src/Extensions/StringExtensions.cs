@@ -52,7 +52,7 @@ namespace VelvaTo.XD.Extensions
                 // An ignore entry with a null ValueToIgnore always skips that property. Otherwise
                 // the property is skipped only when it equals the converted value; for example,
                 // Type int with ValueToIgnore "0" skips a value of 0.
-                if (ignoreProperty != null && (ignoreProperty.ValueToIgnore == null || (ignoreProperty.ValueToIgnore != null && value.Equals(Convert.ChangeType(ignoreProperty.ValueToIgnore, ignoreProperty.Type))))) continue;
+                if (ignoreProperty != null && (ignoreProperty.ValueToIgnore == null || (ignoreProperty.ValueToIgnore != null && value.Equals(Convert.ChangeType(ignoreProperty.ValueToIgnore, Nullable.GetUnderlyingType(ignoreProperty.Type) ?? ignoreProperty.Type))))) continue;
 
                 // Copy the non-default value from the source to the destination
                 if ((property.PropertyType.IsValueType && !IsZeroValue(value)) || property.PropertyType == typeof(string) || typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType))
@@ -64,6 +64,11 @@ namespace VelvaTo.XD.Extensions
                     if (value is System.Collections.IEnumerable enumerable && !enumerable.Cast<object>().Any())
                         continue;
 
+                    property.SetValue(destination, value);
+                }
+                else if (destinationValue == null && !property.PropertyType.IsValueType)
+                {
+                    // There is nothing to merge into, so the nested object is copied as it is.
                     property.SetValue(destination, value);
                 }
                 else

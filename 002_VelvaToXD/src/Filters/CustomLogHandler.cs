@@ -37,7 +37,7 @@ namespace VelvaTo.XD.Filters
         {
             // The request body is read before the request is passed on, so POST and PATCH bodies
             // are captured before the controller consumes them.
-            LogMetadata logMetadata = BuildRequestMetadata(request).Result;
+            LogMetadata logMetadata = await BuildRequestMetadata(request);
             HttpResponseMessage response = await base.SendAsync(request, cancellationToken);
             logMetadata = BuildResponseMetadata(logMetadata, response);
             // Requests whose URI contains "swagger" in any case are not sent to the log.

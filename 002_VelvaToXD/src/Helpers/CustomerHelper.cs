@@ -277,7 +277,7 @@ namespace VelvaTo.XD.Helpers
                 if (customerId == 0 && !string.IsNullOrWhiteSpace(customerModel.FederalTaxId))
                 {
                     // Search the customer by VAT number (for non portuguese countries assume input is valid) 
-                    bool isPortugal = customerModel.CountryID.ToLower().Equals(Defaults.CountryID);
+                    bool isPortugal = customerModel.CountryID?.ToLower().Equals(Defaults.CountryID) == true;
                     if (isPortugal && NifUtility.IsValidContrib(customerModel.FederalTaxId, "prt") || !isPortugal) // vat in portugal validation
                     {
                         SmartResponse customerList = SmartApp.SageControllers.Customer.GetList(new List<EntityFilterCondition> { new EntityFilterCondition { Property = "FederalTaxId", Operator = "==", Value = customerModel.FederalTaxId } });
@@ -293,7 +293,7 @@ namespace VelvaTo.XD.Helpers
                         }
                     }
                 }
-                if (customerId == 0)
+                if (customerId == 0 && !string.IsNullOrWhiteSpace(customerModel.Email))
                 {
                     // Search the customer by e-mail
                     SmartResponse customerList = SmartApp.SageControllers.Customer.GetList(new List<EntityFilterCondition> { new EntityFilterCondition { Property = "Email", Operator = "==", Value = customerModel.Email } });

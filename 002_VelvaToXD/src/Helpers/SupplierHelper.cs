@@ -241,22 +241,22 @@ namespace VelvaTo.XD.Helpers
                     SageModel.PartyInfo.AccountList.Add(NewPartyBankAccount(BankAccountModel, i + 1));
                 }
 
-                // Get turns exceptions into a response object rather than null, so this null check
-                // passes whenever a non-zero SupplierID is supplied.
-                if (SupplierID == 0 && SupplierModel.SupplierID != 0 && Get(SupplierModel.SupplierID) != null)
+                // Get turns exceptions into a response object rather than null, so the supplied ID is
+                // taken only when the lookup answers OK.
+                if (SupplierID == 0 && SupplierModel.SupplierID != 0 && Get(SupplierModel.SupplierID)?.Status == System.Net.HttpStatusCode.OK)
                     SupplierID = SupplierModel.SupplierID;
 
                 if (SupplierID == 0 && !string.IsNullOrWhiteSpace(SupplierModel.FederalTaxId))
                 {
-                    bool isOriginCountryPT = SupplierModel.CountryID.ToLower().Equals(Defaults.CountryID);
+                    bool isOriginCountryPT = SupplierModel.CountryID?.ToLower().Equals(Defaults.CountryID) == true;
 
                     bool isInvalidNIF = isOriginCountryPT && !NifUtility.IsValidContrib(SupplierModel.FederalTaxId, "prt");
                 }
 
-                // Creates when no existing ID was found and either the tax ID or the email is
+                // Creates when no existing ID was found and both the tax ID and the email are each
                 // present or not required. With both flags left at their default of true, the
-                // supplier is posted only if one of the two is present.
-                if (SupplierID == 0 && ((!string.IsNullOrWhiteSpace(SupplierModel.FederalTaxId) || !federalTaxIdIsMandatory) || (!string.IsNullOrWhiteSpace(SupplierModel.Email) || !emailIsMandatory)))
+                // supplier is posted only if both are present.
+                if (SupplierID == 0 && ((!string.IsNullOrWhiteSpace(SupplierModel.FederalTaxId) || !federalTaxIdIsMandatory) && (!string.IsNullOrWhiteSpace(SupplierModel.Email) || !emailIsMandatory)))
                 {
                     SmartResponse response = this.Post(SageModel);
                     if (response.Status == System.Net.HttpStatusCode.OK)
@@ -301,6 +301,7 @@ namespace VelvaTo.XD.Helpers
             {
                 string errorMessage = $"Message: {ex.Message}. InnerException: {(ex.InnerException != null ? ex.InnerException.Message : string.Empty)}. StackTrace: {ex.StackTrace}.";
                 this.SmartApp.Logger.Error(ex, errorMessage);
+                SageModel = null;
             }
 
             return SageModel;

@@ -62,12 +62,13 @@ public class SQLServerFileRepository : IRepository
         catch (Exception error)
         {
             CloseSqlConnection();
+            throw;
         }
         return returnDataReader;
     }
     private void CloseSqlConnection()
     {
-        sqlcommand.Dispose();
+        sqlcommand?.Dispose();
         cnn.Close();
     }
     private void CreateTables()
@@ -281,8 +282,8 @@ public class SQLServerFileRepository : IRepository
     private readonly string _setItemMetadata = "UPDATE UX_SD_RepoItems SET Descriptor = @Descriptor, JsonToSave = @JsonToSave WHERE ItemID = @ItemID";
     private readonly string _setItemMetadataJsonToSave = "UPDATE UX_SD_RepoItems SET JsonToSave = @JsonToSave, UX_SD_RepoItems_DataType_ID = @UX_SD_RepoItems_DataType_ID WHERE ItemID = @ItemID";
     private readonly string _setItemMetadataQueryToSave = "UPDATE UX_SD_RepoItems SET QueryToSave = @QueryToSave, UX_SD_RepoItems_DataType_ID = @UX_SD_RepoItems_DataType_ID WHERE ItemID = @ItemID";
-    private readonly string _updateSetMetadataOnly = "UPDATE UX_SD_RepoItems SET Descriptor = @Descriptor, TimestampUTC = @LastModificationUTC, JsonToSave = @JsonToSave, Description = @Description WHERE ItemID = @ItemID";
-    private readonly string _updateWithoutMetadataOnly = "UPDATE UX_SD_RepoItems SET Descriptor = @Descriptor, TimestampUTC = @LastModificationUTC, FileContent = @FileContent, JsonToSave = @JsonToSave, Description = @Description WHERE ItemID = @ItemID";
+    private readonly string _updateSetMetadataOnly = "UPDATE UX_SD_RepoItems SET Descriptor = @Descriptor, TimestampUTC = @LastModificationUTC, Description = @Description WHERE ItemID = @ItemID";
+    private readonly string _updateWithoutMetadataOnly = "UPDATE UX_SD_RepoItems SET Descriptor = @Descriptor, TimestampUTC = @LastModificationUTC, FileContent = @FileContent, Description = @Description WHERE ItemID = @ItemID";
     private readonly string _insertSetMetadataOnly = "INSERT INTO UX_SD_RepoItems (ItemID,  Type,  Descriptor,  TimestampUTC, ProjectID, JsonToSave, Description) VALUES (@ItemID, @Type, @Descriptor, @LastModificationUTC, @ProjectID, @JsonToSave, @Description)";
     private readonly string _insertWithoutMetadataOnly = "INSERT INTO UX_SD_RepoItems (ItemID,  Type,  Descriptor,  TimestampUTC,  FileContent, ProjectID, JsonToSave, Description) VALUES  (@ItemID, @Type, @Descriptor, @LastModificationUTC, @FileContent, @ProjectID, @JsonToSave, @Description)";
 }

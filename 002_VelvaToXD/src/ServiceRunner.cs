@@ -191,8 +191,10 @@ namespace VelvaTo.XD
                 // The service stops itself once the run returns.
                 Stop();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteToEventLog(ex.ToString(), EventLogEntryType.Error);
+                Stop();
             }
         }
 

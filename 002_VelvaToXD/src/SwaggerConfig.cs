@@ -150,7 +150,7 @@ namespace VelvaTo.XD
         {
             var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
             // The XML docs file is expected beside the assembly, with the same name.
-            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase), assemblyName.Name + ".xml");
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), assemblyName.Name + ".xml");
         }
 
         static string GetCoreXmlCommentsPath()

@@ -30,9 +30,8 @@ namespace VelvaTo.XD.Utilities
 
             var neu = SQLUtility.ExecuteCommandScalar($@"
                 SELECT STR_TO_DATE(
-                    CONCAT(
+                    ADDTIME(
                         DATE_FORMAT('{dt}', '%Y-%m-%d %H:%i:%s'),
-                        ' ',
                         SEC_TO_TIME({hr})
                     ),
                     '%Y-%m-%d %H:%i:%s'

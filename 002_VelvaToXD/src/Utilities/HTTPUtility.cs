@@ -643,18 +643,22 @@ namespace VelvaTo.XD.Utilities
                 if (string.IsNullOrEmpty(ErrorDescription))
                     ErrorDescription += $". {errorMessage}";
 
-                // Logged before deserializing, so the failure is recorded even if parsing the
-                // error body throws.
                 LogWebException(ex, errorMessage);
 
                 // The match is case-insensitive and uses a substring, so any Content-Type
-                // containing "xml" uses XmlConverter. This code is inside a catch block, so a
-                // parse failure here is not caught by the general catch below and reaches the
-                // caller.
-                if (!string.IsNullOrEmpty(contentType) && contentType.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(strResult);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(strResult);
+                // containing "xml" uses XmlConverter. A parse failure leaves ErrorResponse at
+                // default.
+                try
+                {
+                    if (!string.IsNullOrEmpty(contentType) && contentType.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(strResult);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(strResult);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 return false;
             }
@@ -748,7 +752,7 @@ namespace VelvaTo.XD.Utilities
                         httpWebRequest.Headers.Add(header.Key, header.Value);
 
                 // HttpWebRequest.Timeout applies to synchronous calls. The awaited
-                // GetRequestStreamAsync and GetResponseAsync below are not bounded by it.
+                // GetRequestStreamAsync and GetResponseAsync below are bounded by WithTimeout.
                 httpWebRequest.Timeout = TimeOut;
 
                 if (SmartApp?.Debug == true)
@@ -757,14 +761,14 @@ namespace VelvaTo.XD.Utilities
 
                 if (!string.IsNullOrEmpty(Body))
                 {
-                    using (var stream = await httpWebRequest.GetRequestStreamAsync())
+                    using (var stream = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetRequestStreamAsync(), httpWebRequest, TimeOut))
                     using (var writer = new StreamWriter(stream))
                         await writer.WriteAsync(Body);
                 }
 
                 // Both usings dispose the same object. The second is only a typed view for reading
                 // ContentType.
-                using (var webResponse = await httpWebRequest.GetResponseAsync())
+                using (var webResponse = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetResponseAsync(), httpWebRequest, TimeOut))
                 using (HttpWebResponse response = (HttpWebResponse)webResponse)
                 {
                     ContentType2 = response.ContentType;
@@ -800,10 +804,17 @@ namespace VelvaTo.XD.Utilities
                 // the synchronous ones.
                 LogWebException(ex, errorMessage);
 
-                if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(result);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(result);
+                try
+                {
+                    if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(result);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(result);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 // Success is false, while ErrorResponse may still hold a parsed server error body.
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
@@ -919,13 +930,13 @@ namespace VelvaTo.XD.Utilities
                     // delimiter below, or the server cannot split the parts.
                     httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundary;
 
-                    using (var requestStream = await httpWebRequest.GetRequestStreamAsync())
+                    using (var requestStream = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetRequestStreamAsync(), httpWebRequest, TimeOut))
                     {
                         byte[] boundaryBytes = System.Text.Encoding.UTF8.GetBytes("--" + boundary + "\r\n");
                         // The closing delimiter has two trailing hyphens, which end the multipart
                         // body. It is written even when there are no fields, so the body is always
                         // well formed.
-                        byte[] endBoundaryBytes = System.Text.Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                        byte[] endBoundaryBytes = System.Text.Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
 
                         // Any Body that is not a Dictionary<string, string> sends only the closing
                         // delimiter, which is a form with no fields.
@@ -955,7 +966,7 @@ namespace VelvaTo.XD.Utilities
 
                 // The request stream was closed by the using blocks above, which completes the
                 // body before the response is requested.
-                using (var webResponse = await httpWebRequest.GetResponseAsync())
+                using (var webResponse = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetResponseAsync(), httpWebRequest, TimeOut))
                 using (HttpWebResponse response = (HttpWebResponse)webResponse)
                 {
                     ContentType2 = response.ContentType;
@@ -988,10 +999,17 @@ namespace VelvaTo.XD.Utilities
                 if (string.IsNullOrEmpty(ErrorDescription))
                     ErrorDescription += $". {errorMessage}";
 
-                if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(result);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(result);
+                try
+                {
+                    if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(result);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(result);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
             }

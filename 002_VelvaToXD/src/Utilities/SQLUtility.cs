@@ -97,7 +97,7 @@ namespace VelvaTo.XD.Utilities
 		{
 			try
 			{
-				return Db.CurrentDatabase.ExecuteScalarCommand(command);
+				return ExecuteScalar(command, connectionTimeout, parameters);
 			}
 			catch (Exception ex)
 			{
@@ -621,7 +621,7 @@ END IF;
 				ExecuteCommand(@"
                     SET @constraint_name = (SELECT CONSTRAINT_NAME 
                         FROM INFORMATION_SCHEMA.REFERENTIAL_CONSTRAINTS 
-                        WHERE CONSTRAINT_NAME = 'FK_UX_SD_Country_Region_CountryCodes');
+                        WHERE CONSTRAINT_SCHEMA = DATABASE() AND CONSTRAINT_NAME = 'FK_UX_SD_Country_Region_CountryCodes');
 
                     IF @constraint_name IS NOT NULL THEN
                         ALTER TABLE UX_SD_Country_Region DROP FOREIGN KEY FK_UX_SD_Country_Region_CountryCodes;
@@ -632,7 +632,7 @@ END IF;
 				ExecuteCommand(@"
                     IF EXISTS (
                         SELECT * FROM information_schema.columns 
-                        where table_name = 'UX_SD_SyncLogs'
+                        where table_schema = DATABASE() AND table_name = 'UX_SD_SyncLogs'
                         AND column_name = 'Key2'
                     ) THEN
                         ALTER TABLE UX_SD_SyncLogs MODIFY COLUMN Key2 VARCHAR(200) NULL;
@@ -724,9 +724,9 @@ END IF;
 
 		public static string EscapeString(string stringToEscape)
 		{
-			// Doubles single quotes for use inside a '...' SQL literal, so O'Brien becomes
-			// O''Brien. Null input returns null.
-			return stringToEscape?.Replace("'", "''");
+			// Doubles backslashes and single quotes for use inside a '...' SQL literal, so O'Brien
+			// becomes O''Brien. Null input returns null.
+			return stringToEscape?.Replace("\\", "\\\\").Replace("'", "''");
 		}
 
 		/// <summary>

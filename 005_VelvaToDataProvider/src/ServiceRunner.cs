@@ -139,9 +139,10 @@ namespace VelvaTo.DataProvider
                 RunServiceThread(true, Args, true, false);
                 Stop();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                WriteToEventLog(ex.ToString(), EventLogEntryType.Error);
+                Stop();
             }
         }
 

@@ -68,8 +68,10 @@ namespace VelvaTo.SQLServer.Controllers
                         IsValidConfig = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _app.Logger.Info("Failed: " + GetType().Name + "." + MethodBase.GetCurrentMethod().Name + " " + ex.Message);
+                    break;
                 }
             }
             _app.IsValidConfig = IsValidConfig;

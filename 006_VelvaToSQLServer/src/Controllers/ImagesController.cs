@@ -105,7 +105,7 @@ namespace VelvaTo.SQLServer.Controllers
 
                 // The resized copy is written under a "red-" prefix in the same folder.
                 string outputFile = directory + "\\red-" + fileName + ".bmp";
-                ResizeImage(image, int.Parse(Math.Round((resizePercentage / 100) * image.Width, 0).ToString()), int.Parse(Math.Round((resizePercentage / 100) * image.Height, 0).ToString())).Save(outputFile);
+                ResizeImage(image, int.Parse(Math.Round((resizePercentage / 100) * image.Width, 0).ToString()), int.Parse(Math.Round((resizePercentage / 100) * image.Height, 0).ToString())).Save(outputFile, System.Drawing.Imaging.ImageFormat.Bmp);
 
                 image.Dispose();
 
@@ -113,7 +113,7 @@ namespace VelvaTo.SQLServer.Controllers
                 {
                     File.Delete(fullPath);
                 }
-                File.Move(Path.Combine(directory, fileName + ".bmp"), Path.Combine(directory, fileName));
+                File.Move(outputFile, fullPath);
             }
             catch (Exception exc)
             {

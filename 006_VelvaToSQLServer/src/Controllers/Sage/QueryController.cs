@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using VelvaTo.Core.Interfaces;
 using VelvaTo.Core.Models;
@@ -100,12 +101,12 @@ namespace VelvaTo.SQLServer.Controllers.Sage
         public DataTable DynamicSqlQueryV2(string sql, int connectionTimeout = 15, params object[] parameters)
         {
             var SQL = new SQLUtility(_smartApp);
-            return SQL.GetDataTable(sql, connectionTimeout);
+            return SQL.GetDataTable(sql, connectionTimeout, parameters);
         }
 
         internal int ExecuteCommand(string queryString, int connectionTimeout = 15, params object[] parameters)
         {
-            return _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(queryString);
+            return _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(queryString, connectionTimeout, parameters.Cast<IDataParameter>().ToArray());
         }
 
         internal int ExecuteScalarInt(string queryString, int connectionTimeout = 15, params object[] parameters)
@@ -114,7 +115,7 @@ namespace VelvaTo.SQLServer.Controllers.Sage
             string query = string.Join(" ", new string[] { queryString, string.Concat("SELECT SCOPE_IDENTITY()") });
 
             // Execute and return the 1st column of 1st row.
-            var result = SQL.ExecuteCommandScalar(query, null);
+            var result = SQL.ExecuteScalar(query, connectionTimeout, parameters);
             if (result == null)
             {
                 return 0;

@@ -5,7 +5,7 @@ namespace VelvaTo.SQLServer.CustomAttributes {
     [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
     public class FormatAttribute : Attribute {
         public FormatAttribute(string format) {
-            Format = $"C{CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol}";
+            Format = format;
         }
 
         public string Format { get; }

@@ -56,10 +56,11 @@ namespace VelvaTo.SQLServer.Extensions
                         }
 
                         var sourceValue = sourceProperty.GetValue(source);
-                        // The source's PropertyInfo is used to read the destination, so the
-                        // destination must be of a type that declares this property (or derives
-                        // from the source type); otherwise reflection throws.
-                        var destinationValue = sourceProperty.GetValue(destination);
+                        // The source's PropertyInfo is used to read the destination when the
+                        // destination is of a type that declares this property; otherwise the
+                        // destination's own property of the same name is used.
+                        PropertyInfo destinationProperty = sourceProperty.DeclaringType.IsInstanceOfType(destination) ? sourceProperty : destination.GetType().GetProperty(sourceProperty.Name);
+                        var destinationValue = destinationProperty.GetValue(destination);
 
                         // A null source value is never copied, so a destination value can't be
                         // cleared to null through this method.
@@ -85,7 +86,7 @@ namespace VelvaTo.SQLServer.Extensions
                                         // ValueToIgnore is converted to the rule's type before
                                         // comparison, so a rule can hold 0 as an int for a long
                                         // property and still match 0L.
-                                        if (sourceValue.Equals(Convert.ChangeType(propertiesToIgnoreFound.ValueToIgnore, propertiesToIgnoreFound.Type)))
+                                        if (sourceValue.Equals(Convert.ChangeType(propertiesToIgnoreFound.ValueToIgnore, Nullable.GetUnderlyingType(propertiesToIgnoreFound.Type) ?? propertiesToIgnoreFound.Type)))
                                         {
                                             continue;
                                         }
@@ -110,14 +111,21 @@ namespace VelvaTo.SQLServer.Extensions
                                         }
                                     }
 
-                                    sourceProperty.SetValue(destination, sourceValue);
+                                    destinationProperty.SetValue(destination, sourceValue);
                                 }
                                 else
                                 {
                                     // The nested merge always uses the JSON lookup mode, whatever
-                                    // the caller chose, and a null destination value here makes
-                                    // the nested reads fail.
-                                    CopyIfDifferent(sourceValue, destinationValue, propertiesToIgnore, jsonSerializer);
+                                    // the caller chose; a null destination object takes the source
+                                    // value directly.
+                                    if (destinationValue == null && !sourceProperty.PropertyType.IsValueType)
+                                    {
+                                        destinationProperty.SetValue(destination, sourceValue);
+                                    }
+                                    else
+                                    {
+                                        CopyIfDifferent(sourceValue, destinationValue, propertiesToIgnore, jsonSerializer);
+                                    }
                                 }
                             }
                         }

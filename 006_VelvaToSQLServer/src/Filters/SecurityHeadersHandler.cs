@@ -19,8 +19,10 @@ public class SecurityHeadersHandler : DelegatingHandler {
         System.Threading.CancellationToken cancellationToken) {
         var response = await base.SendAsync(request, cancellationToken);
 
-        // X-Frame-Options is stripped and never re-added, so responses leave without it.
-        response.Headers.Remove("X-Frame-Options");
+        // X-Frame-Options set by the controller is kept; otherwise framing is denied.
+        if (!response.Headers.Contains("X-Frame-Options")) {
+            response.Headers.TryAddWithoutValidation("X-Frame-Options", "DENY");
+        }
             
         // The outcome of the removal is ignored; "Server" is reported as "Unknown" either way.
         var serverRemoved = response.Headers.Remove("Server");

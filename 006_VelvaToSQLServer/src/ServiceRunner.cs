@@ -190,12 +190,14 @@ namespace VelvaTo.SQLServer
                 // control manager does not time out.
                 RunServiceThread(true, Args, true, false);
                 // Stopping the service after the work returns means a run step that exits ends the
-                // service. Any exception is swallowed, which skips Stop and leaves the service
-                // running idle.
+                // service. An exception is written to the event log and the service is stopped
+                // as well.
                 this.Stop();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                witeLog(ex.ToString(), EventLogEntryType.Error);
+                this.Stop();
             }
         }
         #endregion

@@ -117,7 +117,7 @@ namespace VelvaTo.SQLServer.Utilities
         /// <returns>La versione principale più alta trovata, 0 se non trovata</returns>
         public static int GetBrowserVersion()
         {
-            string keyIE = @"SOFTWARE\Microsoft\Internet Explorer";
+            string keyIE = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer";
             string[] key32Vals = new string[] { "svcVersion", "svcUpdateVersion", "Version", "W2kVersion" };
 
             int maxVer = 0;

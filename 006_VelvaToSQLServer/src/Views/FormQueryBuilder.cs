@@ -100,9 +100,9 @@ namespace VelvaTo.SQLServer.Views
 
             if (scriptClean.StartsWith("select"))
             {
-                foreach (string comparison in new List<string> { "insert", "update", "delete", "create", "alter" })
+                foreach (string comparison in new List<string> { "insert", "update", "delete", "create", "alter", "drop", "truncate", "exec", "execute", "merge", "grant", "revoke" })
                 {
-                    if (scriptClean.Contains(comparison))
+                    if (Regex.IsMatch(scriptClean, "\\b" + comparison + "\\b"))
                     {
                         return false;
                     }

@@ -61,6 +61,7 @@ namespace VelvaTo.SQLite.Controllers
                 catch (Exception e)
                 {
                     _smartApp.Logger.Error(e, Global.ExceptionMessagePrefix + GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name);
+                    break;
                 }
             }
 

@@ -6,6 +6,7 @@ using VelvaTo.Core.Utilities;
 using VelvaTo.SQLite.Utilities;
 using System;
 using System.Data;
+using System.Linq;
 
 namespace VelvaTo.SQLite.Controllers.Sage
 {
@@ -78,7 +79,7 @@ namespace VelvaTo.SQLite.Controllers.Sage
         /// <returns>DataTable with the result of the sql statement</returns>
         public DataTable DynamicSqlQueryV2(string sql, int connectionTimeout = 15, params object[] parameters)
         {
-            return new SQLUtility(_smartApp).GetDataTable(sql, connectionTimeout);
+            return new SQLUtility(_smartApp).GetDataTable(sql, connectionTimeout, parameters);
         }
 
         /// <summary>
@@ -90,7 +91,7 @@ namespace VelvaTo.SQLite.Controllers.Sage
         /// <returns>Number of affected rows</returns>
         internal int DynamicSqlCommand(string sql, int connectionTimeout = 15, params object[] parameters)
         {
-            return _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(sql, connectionTimeout);
+            return _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(sql, connectionTimeout, parameters.Cast<IDataParameter>().ToArray());
         }
 
         /// <summary>
@@ -102,7 +103,7 @@ namespace VelvaTo.SQLite.Controllers.Sage
         /// <returns>Scalar value result of the SQL query</returns>
         internal int DynamicSqlCommandLastAffactedID(string sql, int connectionTimeout = 15, params object[] parameters)
         {
-            var scalar = new SQLUtility(_smartApp).ExecuteCommandScalar($"{sql};SELECT last_insert_rowid();",null);
+            var scalar = new SQLUtility(_smartApp).ExecuteCommandScalar($"{sql};SELECT last_insert_rowid();", parameters.Cast<IDbDataParameter>().ToArray());
 
             if (scalar == null)
             {

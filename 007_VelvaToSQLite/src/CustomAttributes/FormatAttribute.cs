@@ -8,7 +8,7 @@ namespace VelvaTo.SQLite.CustomAttributes
     {
         public FormatAttribute(string format)
         {
-            Format = "n2|" + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
+            Format = format;
         }
 
         public string Format { get; }

@@ -19,9 +19,9 @@ namespace VelvaTo.SQLite.Utilities
         /// </summary>
         public DateTime GetDateTime(DateTime DtAlt, Double HrAlt)
         {
-            // The compact form without separators is what the SQLite datetime modifier receives as
+            // The ISO form with dashes is what the SQLite datetime function receives as
             // its first argument.
-            string dt = DtAlt.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            string dt = DtAlt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             // Invariant culture keeps the decimal point, since a comma would break the SQLite
             // modifier text.
             string seconds = (HrAlt * 86400).ToString(CultureInfo.InvariantCulture);  // convert days to seconds

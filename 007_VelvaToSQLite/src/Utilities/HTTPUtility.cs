@@ -708,12 +708,18 @@ namespace VelvaTo.SQLite.Utilities
 
                 // The match is case-insensitive and by substring. "text/xml" and
                 // "application/soap+xml" both select XML, and anything else, including no content
-                // type, is parsed as JSON. A parse failure thrown here escapes this catch and
-                // reaches the caller.
-                if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
+                // type, is parsed as JSON. A parse failure leaves ErrorResponse at default.
+                try
+                {
+                    if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 return false;
             }
@@ -869,12 +875,19 @@ namespace VelvaTo.SQLite.Utilities
                     SmartApp.Logger.Error(logMessage);
 
                 // Case-insensitive substring check on the error Content-Type. Any value containing
-                // "xml" selects XML, and anything else selects JSON. Parse exceptions escape this
-                // catch and fault the returned task.
-                if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
-                    ErrorObject = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
-                else
-                    ErrorObject = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
+                // "xml" selects XML, and anything else selects JSON. A parse failure leaves the
+                // error object at default.
+                try
+                {
+                    if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
+                        ErrorObject = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
+                    else
+                        ErrorObject = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
+                }
+                catch (Exception)
+                {
+                    ErrorObject = default;
+                }
 
                 return (false, Object, ErrorObject, ErrorType, ErrorDescription);
             }

@@ -504,12 +504,19 @@ namespace VelvaTo.SQLServer.Utilities
                 }
 
                 // The error body is parsed as XML when its Content-Type contains "xml",
-                // case-insensitively. Otherwise it is parsed as JSON. This parsing runs inside the
-                // catch, so its own exceptions reach the caller.
-                if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
+                // case-insensitively. Otherwise it is parsed as JSON. A parse failure leaves
+                // ErrorResponse at default.
+                try
+                {
+                    if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 return false;
             }
@@ -664,10 +671,17 @@ namespace VelvaTo.SQLServer.Utilities
 
                 // The XML-or-JSON choice follows the error reply's Content-Type. An empty
                 // errContent still reaches the deserializer when there was no reply.
-                if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
-                    ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
-                else
-                    ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
+                try
+                {
+                    if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
+                        ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
+                    else
+                        ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
+                }
+                catch (Exception)
+                {
+                    ErrorResponse = default;
+                }
 
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
             }

@@ -602,8 +602,8 @@ namespace VelvaTo.SQLServer.Utilities
                     if (Headers.Any()) foreach (var item in Headers) httpReq.Headers.Add(item.Key, item.Value);
                 }
 
-                // HttpWebRequest applies Timeout only to its synchronous calls, so it does not
-                // bound the awaited calls below.
+                // HttpWebRequest applies Timeout only to its synchronous calls; the awaited calls
+                // below are bounded by WebRequestTimeout.
                 httpReq.Timeout = TimeOut;
 
                 if (SmartApp?.Debug ?? false)
@@ -617,13 +617,13 @@ namespace VelvaTo.SQLServer.Utilities
                 {
                     // Disposing the writer flushes and closes the request stream before the
                     // response is awaited.
-                    using (var sw = new StreamWriter(await httpReq.GetRequestStreamAsync()))
+                    using (var sw = new StreamWriter(await WebRequestTimeout.WithTimeout(httpReq.GetRequestStreamAsync(), httpReq, TimeOut)))
                     {
                         await sw.WriteAsync(Body);
                     }
                 }
 
-                using (var httpRes = (await httpReq.GetResponseAsync()) as HttpWebResponse)
+                using (var httpRes = (await WebRequestTimeout.WithTimeout(httpReq.GetResponseAsync(), httpReq, TimeOut)) as HttpWebResponse)
                 {
                     // As in the sync form, the reply's Content-Type replaces the one sent, for the
                     // XML or JSON choice below.

@@ -819,7 +819,7 @@ namespace VelvaTo.SQLite.Utilities
                         httpWebRequest.Headers.Add(Header.Key, Header.Value);
 
                 // HttpWebRequest.Timeout applies only to the synchronous GetResponse and
-                // GetRequestStream. The Async calls below do not enforce it.
+                // GetRequestStream. The Async calls below are bounded by WebRequestTimeout.
                 httpWebRequest.Timeout = TimeOut;
 
                 if (SmartApp?.Debug == true)
@@ -829,13 +829,13 @@ namespace VelvaTo.SQLite.Utilities
                 {
                     // The writer is disposed as the using ends. This closes the request stream
                     // before GetResponseAsync is called.
-                    using (StreamWriter streamWriter = new StreamWriter(await httpWebRequest.GetRequestStreamAsync()))
+                    using (StreamWriter streamWriter = new StreamWriter(await WebRequestTimeout.WithTimeout(httpWebRequest.GetRequestStreamAsync(), httpWebRequest, TimeOut)))
                         await streamWriter.WriteAsync(Body);
                 }
 
                 // The await yields a WebResponse, which is cast to HttpWebResponse for the
                 // ContentType property and disposed after reading.
-                using (HttpWebResponse webResponse = await httpWebRequest.GetResponseAsync() as HttpWebResponse)
+                using (HttpWebResponse webResponse = await WebRequestTimeout.WithTimeout(httpWebRequest.GetResponseAsync(), httpWebRequest, TimeOut) as HttpWebResponse)
                 {
                     responseContentType = webResponse.ContentType;
                     using (Stream stream = webResponse.GetResponseStream())

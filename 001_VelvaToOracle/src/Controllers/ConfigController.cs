@@ -65,8 +65,10 @@ namespace VelvaTo.Oracle.Controllers
                         IsValidConfig = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _smartApp.Logger.Info("Failed: " + GetType().Name + "." + MethodBase.GetCurrentMethod().Name + " " + ex.Message);
+                    break;
                 }
             }
 

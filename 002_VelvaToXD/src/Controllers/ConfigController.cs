@@ -66,8 +66,10 @@ namespace VelvaTo.XD.Controllers
                         IsValidConfig = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    this.SmartApp.Logger.Info("Failed: " + this.GetType().Name + "." + MethodBase.GetCurrentMethod().Name + " " + ex.Message);
+                    break;
                 }
             }
 

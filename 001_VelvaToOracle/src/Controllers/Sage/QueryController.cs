@@ -4,6 +4,7 @@ using VelvaTo.Core.Models;
 using VelvaTo.Core.Utilities;
 using System;
 using System.Data;
+using System.Linq;
 using System.Net.Http;
 
 namespace VelvaTo.Oracle.Controllers.Sage
@@ -50,10 +51,10 @@ namespace VelvaTo.Oracle.Controllers.Sage
         }
 
         public DataTable DynamicSqlQueryV2(string sql, int connectionTimeout = 15, params object[] parameters)
-            => new VelvaTo.Oracle.Utilities.OracleUtility(_smartApp).GetDataTable(sql);
+            => new VelvaTo.Oracle.Utilities.OracleUtility(_smartApp).GetDataTable(sql, connectionTimeout, parameters);
 
         internal int DynamicSqlCommandV2(string CommandText, int commandTimeOut = 15, params object[] parameters)
-            => _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(CommandText);
+            => _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(CommandText, commandTimeOut, parameters.Cast<IDataParameter>().ToArray());
 
         internal int DynamicSqlInsertCommandV2(string CommandText, int commandTimeOut = 15, params object[] parameters)
             => Convert.ToInt32(new VelvaTo.Oracle.Utilities.OracleUtility(_smartApp).ExecuteReturningId(CommandText.TrimEnd().TrimEnd(';') + " Returning ID Into :NewRecordId"));

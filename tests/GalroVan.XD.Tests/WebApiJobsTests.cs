@@ -223,6 +223,49 @@ namespace GalroVan.XD.Tests
             Assert.Equal(2, document.Details.Single().Quantity);
             if (document is ItemTransaction invoice)
                 Assert.Equal(24.6, invoice.TotalAmount, 2);
+
+            var missing = doc == "FT" ? Sage.ItemTransaction.Get<ItemTransaction>(doc, "1", number + 1000) : Sage.ItemTransaction.Get<StockTransaction>(doc, "1", number + 1000);
+            Assert.Equal(HttpStatusCode.NotFound, missing.Status);
+        }
+
+        [Theory]
+        [InlineData(null, "999999990")]
+        [InlineData("ES", null)]
+        public void A_document_customer_without_e_mail_is_made_rather_than_matched_to_another_one_without_e_mail(string countryId, string taxId)
+        {
+            var other = (Customer)Sage.Customer.Post(new Customer { OrganizationName = "Outro", Email = "" }).Data;
+            var helper = new VelvaTo.XD.Helpers.CustomerHelper(_xd.App);
+            try
+            {
+                var response = helper.GetOrCreateCustomer(new Customer { OrganizationName = "Novo", CountryID = countryId, FederalTaxId = taxId, Email = "" }, false, false, false);
+
+                Assert.Equal(HttpStatusCode.OK, response.Status);
+                Assert.Equal("Novo", ((Customer)response.Data).OrganizationName);
+            }
+            finally
+            {
+                Sage.Customer.Delete(other.CustomerID);
+                helper.CreatedEntities.ForEach(id => Sage.Customer.Delete(id));
+            }
+        }
+
+        [Theory]
+        [InlineData(777, "f@x.pt", true)]
+        [InlineData(778, null, false)]
+        public void A_document_supplier_unknown_by_its_id_is_created_only_with_its_mandatory_e_mail(int id, string email, bool created)
+        {
+            var helper = new VelvaTo.XD.Helpers.SupplierHelper(_xd.App);
+            try
+            {
+                var supplier = helper.GetOrCreateSupplier(new Supplier { SupplierID = id, OrganizationName = "Fornecedor novo", CountryID = "ES", FederalTaxId = "999999990", Email = email }, false);
+
+                Assert.Equal(created, supplier?.SupplierID == id);
+                Assert.Equal(created, Sage.Supplier.Get(id).Status == HttpStatusCode.OK);
+            }
+            finally
+            {
+                helper.CreatedEntities.ForEach(supplierId => Sage.Supplier.Delete(supplierId));
+            }
         }
 
         [Fact]

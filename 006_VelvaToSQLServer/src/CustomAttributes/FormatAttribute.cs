@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace VelvaTo.SQLServer.CustomAttributes {
     [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]

@@ -71,7 +71,7 @@ namespace Swashbuckle.Application
             return builder;
         }
 
-        /// <summary>Summary, remarks and param texts of actions and models come from this file (path or file: URI).</summary>
+        /// <summary>Summary, remarks and param texts of actions and models come from this file.</summary>
         public void IncludeXmlComments(string filePath) => XmlCommentsPaths.Add(filePath);
 
         public void UseFullTypeNameInSchemaIds() => FullTypeNames = true;

@@ -13,26 +13,18 @@ namespace Swashbuckle.Swagger
     {
         readonly Dictionary<string, XElement> _members = new Dictionary<string, XElement>();
 
-        /// <summary>Reads each file (a path or a file: URI); a file that is not there is skipped.</summary>
+        /// <summary>Reads each file; a file that is not there is skipped.</summary>
         public XmlComments(IEnumerable<string> paths)
         {
             foreach (string path in paths)
             {
-                string file = path.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? LocalPath(path) : path;
-                if (!File.Exists(file)) continue;
-                foreach (var member in XDocument.Load(file).Descendants("member"))
+                if (!File.Exists(path)) continue;
+                foreach (var member in XDocument.Load(path).Descendants("member"))
                 {
                     string name = (string)member.Attribute("name");
                     if (name != null) _members[name] = member;
                 }
             }
-        }
-
-        /// <summary>"file:/x", "file:///x" and "file:\\C:\\x" (directory of a CodeBase) as a local path.</summary>
-        static string LocalPath(string fileUri)
-        {
-            string path = Uri.UnescapeDataString(fileUri.Substring(5)).TrimStart('/', '\\');
-            return path.Length > 1 && path[1] == ':' ? path : "/" + path;
         }
 
         public string Summary(string memberId) => Text(memberId, "summary");

@@ -110,11 +110,11 @@ namespace VelvaTo.XD.Controllers
             if (!string.IsNullOrEmpty(iniFile.Read("APIProtocol")))
                 this.SmartApp._apiProtocol = iniFile.Read("APIProtocol");
 
-            var key1 = iniFile.Read("X-API-KEYS");
+            var apiKey = iniFile.Read("X-API-KEYS");
             // Adds the key only once, so calling this again when Init loops does not pile up
             // duplicate keys.
-            if (!this.SmartApp.xAPIKeys.Contains(key1) && !string.IsNullOrEmpty(key1)) 
-                this.SmartApp.xAPIKeys.Add(key1);
+            if (!this.SmartApp.xAPIKeys.Contains(apiKey) && !string.IsNullOrEmpty(apiKey)) 
+                this.SmartApp.xAPIKeys.Add(apiKey);
 
             bool _debug;
             bool.TryParse(iniFile.Read("Debug"), out _debug);

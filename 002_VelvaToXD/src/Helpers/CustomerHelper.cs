@@ -383,11 +383,11 @@ namespace VelvaTo.XD.Helpers
 
             bool isEuropeanCountry = !string.IsNullOrEmpty(PartyHelper.GetCountryIDInUE(countryID.Trim()));
             string regionKeyId = isEuropeanCountry ? _TaxRegionIntraCommunityKeyId : _TaxRegionOtherMarketsKeyId;
-            var zoneIDFoundInCache = GlobalVars.GlobalListRegions.FirstOrDefault(fod => string.Equals(fod.KeyId, regionKeyId, StringComparison.InvariantCultureIgnoreCase));
+            var regionFoundInCache = GlobalVars.GlobalListRegions.FirstOrDefault(fod => string.Equals(fod.KeyId, regionKeyId, StringComparison.InvariantCultureIgnoreCase));
 
-            if (zoneIDFoundInCache != null)
+            if (regionFoundInCache != null)
             {
-                zoneID = (short)zoneIDFoundInCache.Id;
+                zoneID = (short)regionFoundInCache.Id;
             }
             else
             {

@@ -68,13 +68,13 @@ namespace VelvaTo.XD.Controllers.Sage
                     return new SmartResponse().NotFound(Entity, id.ToString());
                 }
 
-                var attributeValue = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper()
+                var country = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper()
                     .Map<VelvaTo.Core.Models.Country>(GlobalVars.GlobalListCountries.FirstOrDefault(fod => fod.KeyId == id));
 
                 return new SmartResponse()
                 {
                     Status = HttpStatusCode.OK,
-                    Data = attributeValue
+                    Data = country
                 };
             }
             catch (Exception e)
@@ -94,7 +94,7 @@ namespace VelvaTo.XD.Controllers.Sage
             {
                 // The model is mapped before the existence check, so a mapping exception is
                 // reported as a post failure even when the country already exists.
-                var e = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigCountryBE>(obj);
+                var countryBE = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigCountryBE>(obj);
 
                 // Duplicates are detected only against the cached list, with the same
                 // case-sensitive key comparison used by Get.
@@ -105,7 +105,7 @@ namespace VelvaTo.XD.Controllers.Sage
 
                 // The true flag marks this save as an insert, while Patch passes false for an
                 // update.
-                if (!DataOperationsManager.Save(new TaxCountryProvider(_DbContext), e, true))
+                if (!DataOperationsManager.Save(new TaxCountryProvider(_DbContext), countryBE, true))
                 {
                     return new SmartResponse().PostFailed(Entity, "");
                 }
@@ -132,16 +132,16 @@ namespace VelvaTo.XD.Controllers.Sage
         {
             try
             {
-                var e = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigCountryBE>(obj);
+                var countryBE = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigCountryBE>(obj);
 
                 // The not-found response is keyed by the mapped entity's Id, while the check
                 // itself uses CountryID.
                 if (!GlobalVars.GlobalListCountries.Any(a => a.KeyId == obj.CountryID))
                 {
-                    return new SmartResponse().NotFound(Entity, e.Id.ToString());
+                    return new SmartResponse().NotFound(Entity, countryBE.Id.ToString());
                 }
 
-                if (!DataOperationsManager.Save(new TaxCountryProvider(_DbContext), e, false))
+                if (!DataOperationsManager.Save(new TaxCountryProvider(_DbContext), countryBE, false))
                 {
                     return new SmartResponse().PostFailed(Entity, "");
                 }

@@ -52,12 +52,12 @@ namespace VelvaTo.XD.Controllers.Sage
                 {
                     return new SmartResponse().NotFound(Entity, id.ToString());
                 }
-                var item = this.SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<Family>(GlobalVars.GlobalListItemGroups.FirstOrDefault(fod => fod.Id == id));
+                var family = this.SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<Family>(GlobalVars.GlobalListItemGroups.FirstOrDefault(fod => fod.Id == id));
 
                 return new SmartResponse
                 {
                     Status = HttpStatusCode.OK,
-                    Data = item
+                    Data = family
                 };
             }
             catch (Exception ex)

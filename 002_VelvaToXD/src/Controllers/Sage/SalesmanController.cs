@@ -64,12 +64,12 @@ namespace VelvaTo.XD.Controllers.Sage
                     return new SmartResponse().NotFound(Entity, id.ToString());
                 }
 
-                var client = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<Core.Models.Salesman>(GlobalVars.GlobalListEmployee.FirstOrDefault(fod => fod.Id == id));
+                var salesman = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<Core.Models.Salesman>(GlobalVars.GlobalListEmployee.FirstOrDefault(fod => fod.Id == id));
 
                 return new SmartResponse
                 {
                     Status = HttpStatusCode.OK,
-                    Data = client
+                    Data = salesman
                 };
             }
             catch (Exception ex)

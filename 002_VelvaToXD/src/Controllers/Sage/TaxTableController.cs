@@ -39,10 +39,9 @@ namespace VelvaTo.XD.Controllers.Sage
             {
                 var mapper = this.SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper();
 
-                // Despite the variable name, this reads the tax rate cache, not the groups.
-                var taxesGroupsBE = GlobalVars.GlobalListTaxes;
+                var taxesBE = GlobalVars.GlobalListTaxes;
 
-                var list = mapper.Map<IEnumerable<VelvaTo.Core.Models.TaxTable>>(taxesGroupsBE);
+                var list = mapper.Map<IEnumerable<VelvaTo.Core.Models.TaxTable>>(taxesBE);
 
                 return new SmartResponse() { Status = HttpStatusCode.OK, Data = list };
             }

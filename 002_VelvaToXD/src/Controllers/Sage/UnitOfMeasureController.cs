@@ -51,12 +51,12 @@ namespace VelvaTo.XD.Controllers.Sage
                 {
                     return new SmartResponse().NotFound(Entity, id.ToString());
                 }
-                var Item = this.SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<UnitOfMeasure>(GlobalVars.GlobalListItemUnit.FirstOrDefault(fod => fod.Id == id));
+                var unitOfMeasure = this.SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<UnitOfMeasure>(GlobalVars.GlobalListItemUnit.FirstOrDefault(fod => fod.Id == id));
 
                 return new SmartResponse
                 {
                     Status = HttpStatusCode.OK,
-                    Data = Item
+                    Data = unitOfMeasure
                 };
             }
             catch (Exception ex)

@@ -65,13 +65,13 @@ namespace VelvaTo.XD.Controllers.Sage
                     return new SmartResponse().NotFound(Entity, id.ToString());
                 }
 
-                var attributeValue = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper()
+                var zone = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper()
                     .Map<VelvaTo.Core.Models.Zone>(GlobalVars.GlobalListRegions.FirstOrDefault(fod => fod.Id == id));
 
                 return new SmartResponse()
                 {
                     Status = HttpStatusCode.OK,
-                    Data = attributeValue
+                    Data = zone
                 };
             }
             catch (Exception e)
@@ -91,7 +91,7 @@ namespace VelvaTo.XD.Controllers.Sage
             {
                 // Mapping happens before the duplicate check, so a mapping error is reported as a
                 // post failure.
-                var e = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigRegionBE>(obj);
+                var regionBE = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigRegionBE>(obj);
 
                 // Uniqueness is checked only against the cached regions; a ZoneID of zero is
                 // compared like any other value.
@@ -102,7 +102,7 @@ namespace VelvaTo.XD.Controllers.Sage
 
                 // The true flag requests an insert; the response echoes the incoming object, not
                 // the stored one.
-                if (!DataOperationsManager.Save(new TaxRegionProvider(_DbContext), e, true))
+                if (!DataOperationsManager.Save(new TaxRegionProvider(_DbContext), regionBE, true))
                 {
                     return new SmartResponse().PostFailed(Entity, "");
                 }
@@ -128,17 +128,17 @@ namespace VelvaTo.XD.Controllers.Sage
         {
             try
             {
-                var e = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigRegionBE>(obj);
+                var regionBE = SmartApp.SageControllers.RepositoriesMappingProfile.Configuration.CreateMapper().Map<XConfigRegionBE>(obj);
 
                 if (!GlobalVars.GlobalListRegions.Any(a => a.Id == obj.ZoneID))
                 {
                     // The not-found response uses the mapped entity's Id, while the existence
                     // check compares ZoneID.
-                    return new SmartResponse().NotFound(Entity, e.Id.ToString());
+                    return new SmartResponse().NotFound(Entity, regionBE.Id.ToString());
                 }
 
                 // The false flag requests an update of the existing region.
-                if (!DataOperationsManager.Save(new TaxRegionProvider(_DbContext), e, false))
+                if (!DataOperationsManager.Save(new TaxRegionProvider(_DbContext), regionBE, false))
                 {
                     return new SmartResponse().PostFailed(Entity, "");
                 }

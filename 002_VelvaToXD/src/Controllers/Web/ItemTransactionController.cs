@@ -49,7 +49,7 @@ namespace VelvaTo.XD.Controllers.Web
         [ResponseType(typeof(ItemTransaction))]
         public HttpResponseMessage Get(Enums.TransactionType TransactionType, string Doc, string DocSerial, double DocNumber, bool PrintDocument = false)
         {
-            HttpResponseMessage isResp = null;
+            HttpResponseMessage response = null;
             // The request context must initialise first. A non-OK result goes back as the whole
             // SmartResponse, and no lookup is made.
             SmartResponse controllerResp = new SmartRequest(SmartApp).Init();
@@ -64,18 +64,18 @@ namespace VelvaTo.XD.Controllers.Web
             // printing. Other outcomes never call Print.
             if (foundResp.Status == HttpStatusCode.OK && PrintDocument)
             {
-                isResp = CreateResponseWithPdf((ItemTransaction)foundResp.Data);
+                response = CreateResponseWithPdf((ItemTransaction)foundResp.Data);
             }
             else if (foundResp.Status == HttpStatusCode.OK)
             {
-                isResp = Request.CreateResponse(foundResp.Status, (ItemTransaction)foundResp.Data);
+                response = Request.CreateResponse(foundResp.Status, (ItemTransaction)foundResp.Data);
             }
             else
             {
                 // On failure the data is expected to be a JSON error body, not an ItemTransaction.
-                isResp = Request.CreateResponse(foundResp.Status, (JToken)foundResp.Data);
+                response = Request.CreateResponse(foundResp.Status, (JToken)foundResp.Data);
             }
-            return isResp;
+            return response;
         }
         #endregion
         #region Swagger Version 1
@@ -98,8 +98,8 @@ namespace VelvaTo.XD.Controllers.Web
         public HttpResponseMessage CommunicateTransDocToAT(string TransDoc, string TransSerial, double TransDocNumber)
         {
             SmartResponse foundTransDocumentResp = SmartApp.SageControllers.ItemTransaction.CommunicateTransDocToAT(TransDoc, TransSerial, TransDocNumber);
-            // A null response counts as not OK. Line 175 then answers 500 with null data instead
-            // of throwing.
+            // A null response counts as not OK and is answered with 500 and null data instead of
+            // throwing.
             if (foundTransDocumentResp?.Status != HttpStatusCode.OK)
             {
                 return Request.CreateResponse(foundTransDocumentResp == null ? HttpStatusCode.InternalServerError : foundTransDocumentResp.Status, (JToken)(foundTransDocumentResp?.Data));

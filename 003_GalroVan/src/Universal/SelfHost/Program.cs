@@ -107,13 +107,13 @@ namespace GalroVan.Universal.SelfHost
 
             // The ini setting takes precedence; the app setting is read only when the ini
             // controller or its value is null.
-            var webNamespacesJson = IniFileController.GetInstance()?.Read("ApiNamespaces")?.Split(';')
+            var apiNamespaces = IniFileController.GetInstance()?.Read("ApiNamespaces")?.Split(';')
                                     ?? ConfigurationManager.AppSettings.Get("ApiNamespaces")?.Split(';');
-            if (webNamespacesJson != null)
+            if (apiNamespaces != null)
             {
                 // Blank entries, such as the one left by a trailing semicolon, are skipped before
                 // being added as allowed keys.
-                foreach (var namespaceItem in webNamespacesJson.Where(Q => !string.IsNullOrWhiteSpace(Q)))
+                foreach (var namespaceItem in apiNamespaces.Where(Q => !string.IsNullOrWhiteSpace(Q)))
                 {
                     DataProviderService.xAPIKeys.Add(namespaceItem);
                 }

@@ -36,7 +36,7 @@ namespace VelvaTo.Sage50c.Controllers.Web
 
         private HttpResponseMessage Respond(SmartResponse response)
         {
-            return Request.CreateResponse(response.Status, (object)response.Data);
+            return Request.CreateResponse(response.Status, response.Data);
         }
     }
 }

@@ -216,13 +216,13 @@ namespace VelvaTo.XD.Helpers
                     // Billing is always address 1 and shipping address 2, whether or not the other
                     // one exists.
                     SageModel.PartyInfo.AddressList.Add(
-                        NewPartyAddress(SupplierModel.BillingAddress, (Enums.AddressTypeEnum)Core.Enums.Enums.AddressTypeEnum.Main, 1));
+                        NewPartyAddress(SupplierModel.BillingAddress, Enums.AddressTypeEnum.Main, 1));
                 }
 
                 if (SupplierModel.ShippingAddress != null)
                 {
                     SageModel.PartyInfo.AddressList.Add(
-                        NewPartyAddress(SupplierModel.ShippingAddress, (Enums.AddressTypeEnum)Core.Enums.Enums.AddressTypeEnum.Shipping, 2));
+                        NewPartyAddress(SupplierModel.ShippingAddress, Enums.AddressTypeEnum.Shipping, 2));
                 }
 
                 // BankAccounts is read without a null check, so a null list throws and the method

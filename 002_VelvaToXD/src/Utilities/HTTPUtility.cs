@@ -116,8 +116,8 @@ namespace VelvaTo.XD.Utilities
                 // method returns false.
                 if (webException.Response is HttpWebResponse httpResponse)
                 {
-                    HttpStatusCode httpStatusCode = ((HttpWebResponse)webException.Response).StatusCode;
-                    string statusDescription = ((HttpWebResponse)webException.Response).StatusDescription;
+                    HttpStatusCode httpStatusCode = httpResponse.StatusCode;
+                    string statusDescription = httpResponse.StatusDescription;
                     using (Stream stream = httpResponse.GetResponseStream())
                     {
                         using (var dataReader = new StreamReader(stream))

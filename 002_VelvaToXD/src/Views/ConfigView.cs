@@ -70,7 +70,7 @@ namespace VelvaTo.XD.Views
             }
             else
             {
-                MessageBox.Show(Core.Localization.Global.ErrorConfigInvalid + " " + (object)response.Data, _smartApp._appName, MessageBoxButtons.OK);
+                MessageBox.Show(Core.Localization.Global.ErrorConfigInvalid + " " + response.Data, _smartApp._appName, MessageBoxButtons.OK);
             }
         }
     }

@@ -64,8 +64,7 @@ namespace VelvaTo.XD.Controllers.Sage
 
         public static DataTable DynamicSqlQueryV2(string sql, int connectionTimeout = 15, params object[] parameters)
         {
-            DataTable qeryResults = SQLUtility.GetDataTable(sql);
-            return qeryResults;
+            return SQLUtility.GetDataTable(sql);
         }
 
         internal void ExecuteSqlCommandWithAffectedRows(string sql, int connectionTimeout = 15, params object[] parameters)

@@ -81,7 +81,7 @@ namespace VelvaTo.XD.Controllers.Sage
                 return new SmartResponse
                 {
                     Status = HttpStatusCode.OK,
-                    Data = this.GetEntityByID((int)executed),
+                    Data = this.GetEntityByID(executed),
                 };
             }
             catch (Exception ex)

@@ -157,9 +157,7 @@ namespace GalroVan.Universal.SelfHost.Controllers.Apps.SmartCashless
 
             try
             {
-                string data = Body.ToString();
-
-                var settings = DeserializeSettings(Provider, data);
+                var settings = DeserializeSettings(Provider, Body.ToString());
                 if (settings == null)
                     return Request.CreateResponse(HttpStatusCode.BadRequest, Global.InvalidJsonStructure);
 

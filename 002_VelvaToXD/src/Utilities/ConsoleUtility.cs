@@ -85,13 +85,13 @@ namespace VelvaTo.XD.Utilities
         /// </summary>
         public static void ReadCLISettings(string[] args, System.Configuration.Configuration config, out bool openSettingsForm, out bool openSmartLabelForm)
         {
-            var c1 = false;
-            var c2 = false;
-            var s = false;
-            var e = false;
-            ReadCLISettings(args, config, ref c1, ref c2, ref s, ref e);
-            openSettingsForm = c1;
-            openSmartLabelForm = c2;
+            var settingsForm = false;
+            var smartLabelForm = false;
+            var silentMode = false;
+            var exitOnError = false;
+            ReadCLISettings(args, config, ref settingsForm, ref smartLabelForm, ref silentMode, ref exitOnError);
+            openSettingsForm = settingsForm;
+            openSmartLabelForm = smartLabelForm;
         }
     }
 }

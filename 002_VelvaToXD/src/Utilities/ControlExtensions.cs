@@ -27,21 +27,21 @@ namespace VelvaTo.XD.Utilities
         /// <returns></returns>
         public static IList<T> GetAllControlsRecusrvive<T>(Control control) where T : Control
         {
-            var tb = new List<T>();
+            var matches = new List<T>();
             foreach (Control childControl in control.Controls)
             {
                 // A control that matches T is not searched further, so a T nested inside another T
                 // is not returned. Only non-matching controls are descended into.
-                if (childControl is T textBox)
+                if (childControl is T match)
                 {
-                    tb.Add(textBox);
+                    matches.Add(match);
                 }
                 else
                 {
-                    tb.AddRange(GetAllControlsRecusrvive<T>(childControl));
+                    matches.AddRange(GetAllControlsRecusrvive<T>(childControl));
                 }
             }
-            return tb;
+            return matches;
         }
     }
 }

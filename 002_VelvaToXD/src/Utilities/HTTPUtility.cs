@@ -550,7 +550,7 @@ namespace VelvaTo.XD.Utilities
             string Result = null;
             // Holds the success reply's Content-Type so the deserializer can be chosen after the
             // try block.
-            string ContentType2 = string.Empty;
+            string responseContentType = string.Empty;
 
             try
             {
@@ -602,7 +602,7 @@ namespace VelvaTo.XD.Utilities
                 {
                     // Read before the stream is consumed. A value like "application/xml;
                     // charset=utf-8" or "text/xml" later selects XmlConverter.
-                    ContentType2 = httpResponse.ContentType;
+                    responseContentType = httpResponse.ContentType;
                     using (var dataReader = new StreamReader(stream))
                     {
                         Result = dataReader.ReadToEnd();
@@ -684,7 +684,7 @@ namespace VelvaTo.XD.Utilities
 
             // Like the error path, the format follows the reply's Content-Type and not the Accept
             // that was sent. A parse failure here reaches the caller.
-            if (!string.IsNullOrEmpty(ContentType2) && ContentType2.ToLower().Contains("xml"))
+            if (!string.IsNullOrEmpty(responseContentType) && responseContentType.ToLower().Contains("xml"))
                 SuccessObject = XmlConverter.DeserializeXml<T>(Result);
             else
                 SuccessObject = JsonConvert.DeserializeObject<T>(Result);
@@ -722,7 +722,7 @@ namespace VelvaTo.XD.Utilities
             string ErrorDescription = null;
 
             string Result = null;
-            string ContentType2 = string.Empty;
+            string responseContentType = string.Empty;
 
             try
             {
@@ -771,7 +771,7 @@ namespace VelvaTo.XD.Utilities
                 using (var webResponse = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetResponseAsync(), httpWebRequest, TimeOut))
                 using (HttpWebResponse response = (HttpWebResponse)webResponse)
                 {
-                    ContentType2 = response.ContentType;
+                    responseContentType = response.ContentType;
                     using (var stream = response.GetResponseStream())
                     using (var reader = new StreamReader(stream))
                         Result = await reader.ReadToEndAsync();
@@ -837,7 +837,7 @@ namespace VelvaTo.XD.Utilities
             if (SmartApp?.Debug == true)
                 SmartApp.Logger.Info(VelvaTo.Core.Utilities.LogRedactor.Redact($"HTTPUtility.EXECUTEAsync. Result: {Result}"));
 
-            if (!string.IsNullOrEmpty(ContentType2) && ContentType2.ToLower().Contains("xml"))
+            if (!string.IsNullOrEmpty(responseContentType) && responseContentType.ToLower().Contains("xml"))
                 SuccessObject = XmlConverter.DeserializeXml<T>(Result);
             else
                 SuccessObject = JsonConvert.DeserializeObject<T>(Result);
@@ -877,7 +877,7 @@ namespace VelvaTo.XD.Utilities
             string ErrorDescription = null;
 
             string Result = null;
-            string ContentType2 = string.Empty;
+            string responseContentType = string.Empty;
 
             try
             {
@@ -969,7 +969,7 @@ namespace VelvaTo.XD.Utilities
                 using (var webResponse = await VelvaTo.Core.Utilities.WebRequestTimeout.WithTimeout(httpWebRequest.GetResponseAsync(), httpWebRequest, TimeOut))
                 using (HttpWebResponse response = (HttpWebResponse)webResponse)
                 {
-                    ContentType2 = response.ContentType;
+                    responseContentType = response.ContentType;
                     using (var stream = response.GetResponseStream())
                     using (var reader = new StreamReader(stream))
                         Result = await reader.ReadToEndAsync();
@@ -1031,7 +1031,7 @@ namespace VelvaTo.XD.Utilities
             // XML replies go through XmlConverter. JSON is parsed with NullValueHandling.Ignore,
             // so JSON nulls leave T's initialized property values in place instead of overwriting
             // them with null.
-            if (!string.IsNullOrEmpty(ContentType2) && ContentType2.ToLower().Contains("xml"))
+            if (!string.IsNullOrEmpty(responseContentType) && responseContentType.ToLower().Contains("xml"))
                 SuccessObject = XmlConverter.DeserializeXml<T>(Result);
             else
                 SuccessObject = JsonConvert.DeserializeObject<T>(Result, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });

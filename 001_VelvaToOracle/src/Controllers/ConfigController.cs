@@ -96,8 +96,8 @@ namespace VelvaTo.Oracle.Controllers
             _smartApp._serviceDependencies = iniFile.Read(nameof(_smartApp._serviceDependencies))?.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             bool.TryParse(iniFile.Read(nameof(_smartApp.SelfHostAPI)), out var selfHost);
             _smartApp.SelfHostAPI = selfHost;
-            if (int.TryParse(iniFile.Read(nameof(_smartApp._apiPort)), out var UWAP_API_PORT))
-                _smartApp._apiPort = UWAP_API_PORT;
+            if (int.TryParse(iniFile.Read(nameof(_smartApp._apiPort)), out var apiPort))
+                _smartApp._apiPort = apiPort;
             if (!string.IsNullOrEmpty(iniFile.Read(nameof(_smartApp._apiProtocol))))
                 _smartApp._apiProtocol = iniFile.Read(nameof(_smartApp._apiProtocol));
             var apikey = iniFile.Read(nameof(_smartApp.xAPIKeys));

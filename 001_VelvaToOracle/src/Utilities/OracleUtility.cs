@@ -399,7 +399,7 @@ namespace VelvaTo.Oracle.Utilities
                 "truncate","sa_role","backup","show"
             };
 
-            return !forbiddenExpressions.Any(ce1 => Regex.IsMatch(inputToReview, @"\b" + ce1 + @"\b", RegexOptions.IgnoreCase))
+            return !forbiddenExpressions.Any(keyword => Regex.IsMatch(inputToReview, @"\b" + keyword + @"\b", RegexOptions.IgnoreCase))
                    && !Regex.IsMatch(inputToReview, @"^(?!select\s+)", RegexOptions.IgnoreCase);
         }
 

@@ -100,9 +100,9 @@ namespace VelvaTo.SQLServer.Controllers
             _app._serviceDependencies = iniFile.Read(ConfigParameters.COLUMN_SERVICEDEPENDENCIES)?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             _ = bool.TryParse(iniFile.Read(ConfigParameters.COLUMN_SELFHOSTAPI), out var _selfhostapi);
             _app.SelfHostAPI = _selfhostapi;
-            if (int.TryParse(iniFile.Read(ConfigParameters.COLUMN_APIPORT), out var _i))
+            if (int.TryParse(iniFile.Read(ConfigParameters.COLUMN_APIPORT), out var apiPort))
             {
-                _app._apiPort = _i;
+                _app._apiPort = apiPort;
             }
             if (!string.IsNullOrEmpty(iniFile.Read(ConfigParameters.COLUMN_APIPROTOCOL)))
             {

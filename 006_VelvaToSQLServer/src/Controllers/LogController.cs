@@ -52,8 +52,8 @@ namespace VelvaTo.SQLServer.Controllers
             try
             {
                 var config = System.Configuration.ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location);
-                var noop = config.AppSettings.Settings["SentryDSN"];
-                string dsn = noop == null ? null : noop.Value;
+                var dsnSetting = config.AppSettings.Settings["SentryDSN"];
+                string dsn = dsnSetting == null ? null : dsnSetting.Value;
                 if (string.IsNullOrEmpty(dsn))
                 {
                     _smartApp.Logger.Info("Sentry is disabled - no DSN configured");
@@ -75,11 +75,11 @@ namespace VelvaTo.SQLServer.Controllers
                 var entryAssembly = Assembly.GetEntryAssembly();
                 // Assembly.GetEntryAssembly can be null when the process was not started from a
                 // managed exe, so the app name is used as the project name instead.
-                var release = entryAssembly != null ? entryAssembly.GetName().Name : _smartApp._appName;
+                var projectName = entryAssembly != null ? entryAssembly.GetName().Name : _smartApp._appName;
 
                 var sentryConfig = SentryConfiguration.Create(
                     dsn: dsn,
-                    projectName: release,
+                    projectName: projectName,
                     environment: environment,
                     release: GetApplicationVersion(),
                     sampleRate: sampleRate

@@ -54,22 +54,22 @@ namespace VelvaTo.SQLServer.Controllers
                 string baseAddress = string.Format("{0}://+:{1}/", SmartApp._apiProtocol, SmartApp._apiPort);
                 WebServer = WebApp.Start(baseAddress, appBuilder =>
                 {
-                    HttpConfiguration configHttps = new HttpConfiguration();
-                    SwaggerConfig.Register(configHttps, SmartApp);
+                    HttpConfiguration config = new HttpConfiguration();
+                    SwaggerConfig.Register(config, SmartApp);
                     
                     // Remover XML e usar apenas JSON
-                    configHttps.Formatters.Clear();
-                    configHttps.Formatters.Add(new System.Net.Http.Formatting.JsonMediaTypeFormatter());
+                    config.Formatters.Clear();
+                    config.Formatters.Add(new System.Net.Http.Formatting.JsonMediaTypeFormatter());
 
                     // Substituir o resolver de assemblies
-                    configHttps.Services.Replace(
+                    config.Services.Replace(
                         typeof(System.Web.Http.Dispatcher.IAssembliesResolver),
                         new Utilities.SiblingAssemblyExclusionResolver(SmartApp.GetType().Assembly));
 
                     // Attribute routes are mapped before the convention route. The convention
                     // route makes tableOptions optional, so "api/X/Y" also matches.
-                    configHttps.MapHttpAttributeRoutes();
-                    configHttps.Routes.MapHttpRoute(
+                    config.MapHttpAttributeRoutes();
+                    config.Routes.MapHttpRoute(
                              name: "DefaultApi",
                              routeTemplate: "api/{controller}/{action}/{tableOptions}",
                              defaults: new { tableOptions = RouteParameter.Optional }
@@ -78,12 +78,12 @@ namespace VelvaTo.SQLServer.Controllers
                     // Message handlers run in the order they are added. Redaction comes first and
                     // logging comes last, so the log handler sees the request after the earlier
                     // handlers.
-                    configHttps.MessageHandlers.Add(new VelvaTo.Core.Utilities.SecretRedactionHandler());
-                    configHttps.MessageHandlers.Add(new SecurityHeadersHandler());
-                    configHttps.MessageHandlers.Add(new CustomLogHandler(SmartApp));
-                    configHttps.Filters.Add(new AuthenticationAttribute(SmartApp.xAPIKeys));
-                    configHttps.Filters.Add(new ModuleAuthorizeAttribute(new List<string>()));
-                    configHttps.Filters.Add(new SentryExceptionFilter());
+                    config.MessageHandlers.Add(new VelvaTo.Core.Utilities.SecretRedactionHandler());
+                    config.MessageHandlers.Add(new SecurityHeadersHandler());
+                    config.MessageHandlers.Add(new CustomLogHandler(SmartApp));
+                    config.Filters.Add(new AuthenticationAttribute(SmartApp.xAPIKeys));
+                    config.Filters.Add(new ModuleAuthorizeAttribute(new List<string>()));
+                    config.Filters.Add(new SentryExceptionFilter());
 
                     // JWT bearer validation is only registered when the issuer, audience and
                     // secret are all non-blank. If any one is blank, tokens are not checked at
@@ -164,7 +164,7 @@ namespace VelvaTo.SQLServer.Controllers
 
                     // Web API is registered last in the pipeline, so the static-file and /client
                     // branches take their paths first.
-                    appBuilder.UseWebApi(configHttps);
+                    appBuilder.UseWebApi(config);
                 });
                 response.Data = "Server rodando em: " + baseAddress;
             }

@@ -265,7 +265,7 @@ namespace VelvaTo.SQLServer.Services
                 }
                 
                 exceptionsToCheck.Add(exception);
-                bool stackTrace = false;
+                bool hasReadableFrame = false;
                 
                 foreach (var exceptionToCheck in exceptionsToCheck)
                 {
@@ -290,7 +290,7 @@ namespace VelvaTo.SQLServer.Services
                                 if (declaringType == null)
                                     continue; // Ignorer les frames sans assembly
                                 
-                                stackTrace = true;
+                                hasReadableFrame = true;
                                 
                                 var assemblyName = declaringType.Assembly.GetName().Name;
                                 
@@ -309,7 +309,7 @@ namespace VelvaTo.SQLServer.Services
                 // If no frame could be resolved at all, the exception is treated as Smart and
                 // kept. Only exceptions whose readable frames all lie outside Smart code count as
                 // foreign.
-                return !stackTrace;
+                return !hasReadableFrame;
             }
             catch
             {

@@ -78,15 +78,15 @@ namespace VelvaTo.SQLServer.Views
                 {
                     // ValueMember is the ServiceName column, so this holds the service name. Typed
                     // text that matches no row leaves it null, and nothing is added.
-                    string serviceDisplayName = cmbDependencyServices.SelectedValue?.ToString();
+                    string selectedServiceName = cmbDependencyServices.SelectedValue?.ToString();
                     string displayName = (cmbDependencyServices.SelectedItem as DataRowView)?[nameof(ServiceController.DisplayName)]?.ToString();
 
-                    if (!string.IsNullOrEmpty(serviceDisplayName))
+                    if (!string.IsNullOrEmpty(selectedServiceName))
                     {
                         // This keeps each service name in the list only once.
-                        if (!lsbDependencyServices.Items.Cast<ListItem>().Any(c => c.ServiceName == serviceDisplayName))
+                        if (!lsbDependencyServices.Items.Cast<ListItem>().Any(c => c.ServiceName == selectedServiceName))
                         {
-                            lsbDependencyServices.Items.Add(new ListItem(serviceDisplayName, displayName));
+                            lsbDependencyServices.Items.Add(new ListItem(selectedServiceName, displayName));
                         }
                     }
                 }

@@ -252,7 +252,7 @@ namespace VelvaTo.SQLServer.Views
 
         #region Events
 
-        private void exchangeRateForm_Load(object sender, EventArgs e)
+        private void FormQueryBuilder_Load(object sender, EventArgs e)
         {
             PopulateGridView();
         }
@@ -640,7 +640,7 @@ namespace VelvaTo.SQLServer.Views
             this.Name = ResourceStrings.ReadString(7155);
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = ResourceStrings.ReadString(7188);
-            this.Load += new System.EventHandler(this.exchangeRateForm_Load);
+            this.Load += new System.EventHandler(this.FormQueryBuilder_Load);
             this.panelQuery.ResumeLayout(false);
             this.panelQuery.PerformLayout();
             this.panelQueryActions.ResumeLayout(false);

@@ -92,12 +92,12 @@ namespace VelvaTo.SQLite.Controllers
             _smartApp._serviceName = iniController.Read("Key13");
             _smartApp._serviceDependencies = iniController.Read("Key14")?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            Boolean.TryParse(iniController.Read("Key19"), out bool sah);
-            _smartApp.SelfHostAPI = sah;
+            Boolean.TryParse(iniController.Read("Key19"), out bool selfHostApi);
+            _smartApp.SelfHostAPI = selfHostApi;
 
-            if (Int32.TryParse(iniController.Read("Key20"), out int api))
+            if (Int32.TryParse(iniController.Read("Key20"), out int apiPort))
             {
-                _smartApp._apiPort = api;
+                _smartApp._apiPort = apiPort;
             }
 
             if (!String.IsNullOrEmpty(iniController.Read("Key21")))
@@ -111,8 +111,8 @@ namespace VelvaTo.SQLite.Controllers
                 _smartApp.xAPIKeys.Add(apiKey);
             }
 
-            Boolean.TryParse(iniController.Read("Key32"), out bool d);
-            _smartApp.Debug = d;
+            Boolean.TryParse(iniController.Read("Key32"), out bool debug);
+            _smartApp.Debug = debug;
         }
 
         public static void SetLocalConfig(object parameters, string serviceName = null, List<string> serviceDependencies = null)

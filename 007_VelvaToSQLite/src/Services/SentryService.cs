@@ -230,7 +230,7 @@ namespace VelvaTo.SQLite.Services
 
                 exceptions.Add(ex);
 
-                var hasKnownExceptions = false;
+                var hasReadableFrame = false;
 
                 foreach (var currentException in exceptions)
                 {
@@ -255,7 +255,7 @@ namespace VelvaTo.SQLite.Services
                                 // Set as soon as one frame resolves to a type, so a trace of only
                                 // foreign frames yields false below while an empty or unresolvable
                                 // trace still yields true.
-                                hasKnownExceptions = true;
+                                hasReadableFrame = true;
 
                                 var assemblyName =
                                     declaringType.Assembly.GetName().Name;
@@ -271,7 +271,7 @@ namespace VelvaTo.SQLite.Services
 
                 // Reached with no frame of our own; capture only if nothing could be attributed at
                 // all.
-                return !hasKnownExceptions;
+                return !hasReadableFrame;
             }
             catch
             {

@@ -32,10 +32,10 @@ namespace VelvaTo.SQLServer.Controllers.Sage
             try
             {
                 // Validate the WHERE clause before executing; rejected input returns 400.
-                string version;
-                if (!SqlPredicate.TryCompile(whereClause, out _, out version))
+                string error;
+                if (!SqlPredicate.TryCompile(whereClause, out _, out error))
                 {
-                    return new SmartResponse { Status = HttpStatusCode.BadRequest, Data = (Newtonsoft.Json.Linq.JToken)version };
+                    return new SmartResponse { Status = HttpStatusCode.BadRequest, Data = (Newtonsoft.Json.Linq.JToken)error };
                 }
 
                 var entities = GetEntities(whereClause).Cast<T>().ToList();
@@ -150,9 +150,9 @@ namespace VelvaTo.SQLServer.Controllers.Sage
                 return;
             }
 
-            if (!SqlPredicate.TryCompile(whereClause, out string predicate, out string version))
+            if (!SqlPredicate.TryCompile(whereClause, out string predicate, out string error))
             {
-                throw new ArgumentException(version);
+                throw new ArgumentException(error);
             }
 
             sb.Append(" where ").Append(predicate).Append(' ');

@@ -12,7 +12,7 @@ namespace VelvaTo.SQLServer.Utilities.UserControls {
         }
 
         // loading function
-        private void Button_LoadingClick(object sender, EventArgs e) {
+        private void LoadingTimer_Tick(object sender, EventArgs e) {
             LoadingTimer.Enabled = false;
             string newText = string.Empty;
             switch (LoadingLabel.Text.Count(c => c == '.')) {
@@ -33,7 +33,7 @@ namespace VelvaTo.SQLServer.Utilities.UserControls {
             LoadingTimer.Enabled = true;
         }
         public void Start() {
-            LoadingTimer.Tick += Button_LoadingClick;
+            LoadingTimer.Tick += LoadingTimer_Tick;
             LoadingLabel.Text = CONST_LOADING_TEXT;
             LoadingTimer.Enabled = true;
             BringToFront();
@@ -43,7 +43,7 @@ namespace VelvaTo.SQLServer.Utilities.UserControls {
             LoadingTimer.Enabled = false;
             SendToBack();
             LoadingTimer.Stop();
-            LoadingTimer.Tick -= Button_LoadingClick;
+            LoadingTimer.Tick -= LoadingTimer_Tick;
         }
     }
 }

@@ -46,11 +46,11 @@ namespace VelvaTo.SQLite.Controllers.Sage
                 //Only allow to execute dynamic queries if it's a SELECT statement.
                 if (SQLUtility.IsValidSelectStatement(Obj.Query))
                 {
-                    using var jtoken = readOnly
+                    using var dataTable = readOnly
                         ? new SQLUtility(_smartApp).GetDataTableReadOnly(Obj.Query, 15)
                         : this.DynamicSqlQueryV2(Obj.Query, connectionTimeout: 15);
                     
-                    apiResponse = apiResponse.OkWithoutSerializer(JToken.FromObject(jtoken));
+                    apiResponse = apiResponse.OkWithoutSerializer(JToken.FromObject(dataTable));
                 }
                 else
                 {

@@ -33,9 +33,7 @@ namespace VelvaTo.Oracle.Controllers
             };
 
             // 15 is passed as the command timeout argument.
-            object settings = _smartApp.DTO.ExecuteScalar(@"SELECT value FROM SmartSettings WHERE key1=:key1 AND key2=:key2", 15, parameters);
-
-            return settings;
+            return _smartApp.DTO.ExecuteScalar(@"SELECT value FROM SmartSettings WHERE key1=:key1 AND key2=:key2", 15, parameters);
         }
 
         public T GetLocalSettings<T>(string key1, string key2, JsonConverter jsonConverter = null)

@@ -28,7 +28,7 @@ namespace VelvaTo.SQLServer.Controllers
         public SageControllers(ISmartApp smartApp)
         {
             _smartApp = smartApp;
-            _Restart = new RestartController((VelvaTo.Core.Interfaces.ISmartApp)_smartApp);
+            _Restart = new RestartController(_smartApp);
             _Query = new QueryController(_smartApp);
             // These run in the constructor, so every table and view is read from the database
             // once, when the object is created. Later schema changes need a new instance.

@@ -44,9 +44,7 @@ namespace VelvaTo.SQLServer.Controllers
 
             // The stored procedure's result is returned as it is, which is null or DBNull when no
             // row matches; jsonConverter is not used in this overload.
-            var localSettingsJson = _smartApp.DTO.ExecuteScalar("usp_LocalSettings_GetLocalSetting", (int)ObjectScope.Local, parameters);
-
-            return localSettingsJson;
+            return _smartApp.DTO.ExecuteScalar("usp_LocalSettings_GetLocalSetting", (int)ObjectScope.Local, parameters);
         }
         /// <summary>
         /// Returns Object of type T on LocalSettings table

@@ -70,7 +70,6 @@ public static class DataTableExtensions {
         }
 
         // Duplicate column names within the table make type creation fail here or at definition.
-        var resultType = tb.CreateType();
-        return resultType;
+        return tb.CreateType();
     }
 }

@@ -98,10 +98,7 @@ namespace VelvaTo.SQLServer.Utilities
                 IntegratedSecurity = true
             };
             // The providerName argument is not used; the result always uses integrated security.
-            var connectionString = cb.ToString();
-
-
-            return connectionString;
+            return cb.ToString();
         }
 
         /// <summary>
@@ -388,7 +385,7 @@ namespace VelvaTo.SQLServer.Utilities
             SqlParameter param = new SqlParameter
             {
                 ParameterName = name,
-                Value = value ?? (object)DBNull.Value,
+                Value = value ?? DBNull.Value,
                 DbType = type
             };
 

@@ -79,7 +79,7 @@ namespace VelvaTo.SQLServer.Utilities
                     if (o == null)
                     {
                         // Passing an int makes SetValue store a DWORD value.
-                        Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + RegPath + @"\", AppName, (int)IE_Ver);
+                        Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + RegPath + @"\", AppName, IE_Ver);
                         risultato = RegeditStatus.Created;
                     }
                     else
@@ -93,7 +93,7 @@ namespace VelvaTo.SQLServer.Utilities
                     object o = Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + RegPath + @"\", AppName, null);
                     if (o == null)
                     {
-                        Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + RegPath + @"\", AppName, (int)IE_Ver);
+                        Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + RegPath + @"\", AppName, IE_Ver);
                         risultato = RegeditStatus.Created;
                     }
                     else

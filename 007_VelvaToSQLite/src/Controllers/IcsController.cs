@@ -24,8 +24,7 @@ namespace VelvaTo.SQLite.Controllers
             // list.
             if (interfaces == null) return null;
 
-            var interfacesLst = interfaces.OrderBy(c => c.Name).ToList();
-            return interfacesLst;
+            return interfaces.OrderBy(c => c.Name).ToList();
         }
 
         public SmartResponse Reset(string connectionToShareId, string connectionToShareUseId)

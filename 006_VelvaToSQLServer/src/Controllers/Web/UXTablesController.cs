@@ -76,7 +76,7 @@ namespace VelvaTo.SQLServer.Controllers.Web
             {
                 var response = controller.Post(JsonConvert.DeserializeObject(entity.ToString(), controller.Type));
                 result = (response.Status == HttpStatusCode.OK)
-                    ? Request.CreateResponse(response.Status, (object)response.Data)
+                    ? Request.CreateResponse(response.Status, response.Data)
                     : Request.CreateResponse(response.Status, (JToken)response.Data);
             }
             else
@@ -108,7 +108,7 @@ namespace VelvaTo.SQLServer.Controllers.Web
 
                 }
                 result = (response.Status == HttpStatusCode.OK)
-                    ? Request.CreateResponse(response.Status, (object)response.Data)
+                    ? Request.CreateResponse(response.Status, response.Data)
                     : Request.CreateResponse(response.Status, (JToken)response.Data);
             }
             else

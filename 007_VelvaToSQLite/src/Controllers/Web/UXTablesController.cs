@@ -75,7 +75,7 @@ namespace VelvaTo.SQLite.Controllers.Web
                 
                 if (result.Status == HttpStatusCode.OK)
                 {
-                    returnMessage = Request.CreateResponse(result.Status, (object)result.Data);
+                    returnMessage = Request.CreateResponse(result.Status, result.Data);
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace VelvaTo.SQLite.Controllers.Web
 
                 if (result.Status == HttpStatusCode.OK)
                 {
-                    returnMessage = Request.CreateResponse(result.Status, (object)result.Data);
+                    returnMessage = Request.CreateResponse(result.Status, result.Data);
                 }
                 else
                 {

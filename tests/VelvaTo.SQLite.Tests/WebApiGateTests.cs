@@ -39,6 +39,7 @@ namespace VelvaTo.SQLite.Tests
                         var response = await client.GetAsync(route);
                         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
                         Assert.Contains("Module not unlocked", await response.Content.ReadAsStringAsync());
+                        Assert.Equal(new[] { "DENY" }, response.Headers.GetValues("X-Frame-Options"));
                     }
                 }
             }

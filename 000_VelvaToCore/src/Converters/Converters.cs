@@ -25,5 +25,23 @@ namespace VelvaTo.Core.Converters
                 return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
             }
         }
+
+        /// <summary>
+        /// An error reply's body: XML when its Content-Type contains "xml" in any case, else JSON.
+        /// A body that parses as neither gives default.
+        /// </summary>
+        public static T DeserializeErrorReply<T>(string contentType, string body)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(contentType) && contentType.ToLower().Contains("xml"))
+                    return DeserializeXml<T>(body);
+                return JsonConvert.DeserializeObject<T>(body);
+            }
+            catch (System.Exception)
+            {
+                return default;
+            }
+        }
     }
 }

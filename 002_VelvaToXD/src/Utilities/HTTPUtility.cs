@@ -648,17 +648,7 @@ namespace VelvaTo.XD.Utilities
                 // The match is case-insensitive and uses a substring, so any Content-Type
                 // containing "xml" uses XmlConverter. A parse failure leaves ErrorResponse at
                 // default.
-                try
-                {
-                    if (!string.IsNullOrEmpty(contentType) && contentType.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(strResult);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(strResult);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(contentType, strResult);
 
                 return false;
             }
@@ -804,17 +794,7 @@ namespace VelvaTo.XD.Utilities
                 // the synchronous ones.
                 LogWebException(ex, errorMessage);
 
-                try
-                {
-                    if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(result);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(result);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(contentTypeError, result);
 
                 // Success is false, while ErrorResponse may still hold a parsed server error body.
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
@@ -999,17 +979,7 @@ namespace VelvaTo.XD.Utilities
                 if (string.IsNullOrEmpty(ErrorDescription))
                     ErrorDescription += $". {errorMessage}";
 
-                try
-                {
-                    if (!string.IsNullOrEmpty(contentTypeError) && contentTypeError.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(result);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(result);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(contentTypeError, result);
 
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
             }

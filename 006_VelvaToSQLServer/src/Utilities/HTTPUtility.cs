@@ -506,17 +506,7 @@ namespace VelvaTo.SQLServer.Utilities
                 // The error body is parsed as XML when its Content-Type contains "xml",
                 // case-insensitively. Otherwise it is parsed as JSON. A parse failure leaves
                 // ErrorResponse at default.
-                try
-                {
-                    if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(errContentType, errContent);
 
                 return false;
             }
@@ -671,17 +661,7 @@ namespace VelvaTo.SQLServer.Utilities
 
                 // The XML-or-JSON choice follows the error reply's Content-Type. An empty
                 // errContent still reaches the deserializer when there was no reply.
-                try
-                {
-                    if (!string.IsNullOrEmpty(errContentType) && errContentType.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(errContent);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(errContent);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(errContentType, errContent);
 
                 return (false, SuccessObject, ErrorResponse, ErrorType, ErrorDescription);
             }

@@ -709,17 +709,7 @@ namespace VelvaTo.SQLite.Utilities
                 // The match is case-insensitive and by substring. "text/xml" and
                 // "application/soap+xml" both select XML, and anything else, including no content
                 // type, is parsed as JSON. A parse failure leaves ErrorResponse at default.
-                try
-                {
-                    if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
-                        ErrorResponse = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
-                    else
-                        ErrorResponse = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
-                }
-                catch (Exception)
-                {
-                    ErrorResponse = default;
-                }
+                ErrorResponse = XmlConverter.DeserializeErrorReply<U>(responseErrorContentType, jsonResponseErrorContent);
 
                 return false;
             }
@@ -877,17 +867,7 @@ namespace VelvaTo.SQLite.Utilities
                 // Case-insensitive substring check on the error Content-Type. Any value containing
                 // "xml" selects XML, and anything else selects JSON. A parse failure leaves the
                 // error object at default.
-                try
-                {
-                    if (!string.IsNullOrEmpty(responseErrorContentType) && responseErrorContentType.ToLower().Contains("xml"))
-                        ErrorObject = XmlConverter.DeserializeXml<U>(jsonResponseErrorContent);
-                    else
-                        ErrorObject = JsonConvert.DeserializeObject<U>(jsonResponseErrorContent);
-                }
-                catch (Exception)
-                {
-                    ErrorObject = default;
-                }
+                ErrorObject = XmlConverter.DeserializeErrorReply<U>(responseErrorContentType, jsonResponseErrorContent);
 
                 return (false, Object, ErrorObject, ErrorType, ErrorDescription);
             }

@@ -30,6 +30,12 @@ namespace GalroVan.XD.Tests
         private VelvaTo.XD.Interfaces.ISageControllers Sage => _xd.App.SageControllers;
 
         [Fact]
+        public void The_container_the_start_fills_resolves_the_app_to_the_running_one()
+        {
+            Assert.Same(_xd.App, Unity.UnityContainerExtensions.Resolve<VelvaTo.XD.Interfaces.ISmartApp>(VelvaTo.XD.Controllers.UnityController.Container));
+        }
+
+        [Fact]
         public void Login_answers_503_without_JWT_settings_and_the_user_check_behind_it_knows_users_and_passwords()
         {
             var (status, body) = _xd.Send(HttpMethod.Post, "auth/login", new { Username = "Admin", Password = "secret" });

@@ -46,25 +46,24 @@ namespace VelvaTo.Oracle.Controllers
 
         public static void RegisterTypes(IUnityContainer container)
         {
-            // SmartApp must be set before the container is first used, otherwise the registered
-            // instance is null.
-            IUnityContainer conSmartApp = container.RegisterInstance(SmartApp);
-            // This registration comes after the instance registration, so it is the one Unity uses
-            // to resolve ISmartApp.
             IUnityContainer conSmartApp3 = container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
+            // SmartApp must be set before the container is first used, otherwise the registered
+            // instance is null. This registration comes after the type mapping, so it is the one
+            // Unity uses to resolve ISmartApp.
+            IUnityContainer conSmartApp = container.RegisterInstance(SmartApp);
             IUnityContainer conCmb = container.RegisterType<ComboBox>();
             IUnityContainer httpUtils = container.RegisterType<HTTPUtility>();
         }
 
         /// <summary>
-        /// Called before the container exists, this creates it without the default registrations,
-        /// and a later Container access will not add them.
+        /// Called before the container exists, this creates it with the default registrations.
         /// </summary>
         public static void RegisterType<T>()
         {
             if (container == null)
             {
                 container = new UnityContainer();
+                RegisterTypes(container);
             }
 
             IUnityContainer registeredType = container.RegisterType<T>();

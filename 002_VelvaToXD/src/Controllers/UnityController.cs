@@ -41,13 +41,12 @@ namespace VelvaTo.XD.Controllers
 
         public static void RegisterTypes(IUnityContainer container)
         {            
-            // The registered instance is whatever SmartApp holds at that moment, so it must be set
-            // before the container is first touched.
-            container.RegisterInstance<ISmartApp>(SmartApp);
-
-            // This registration follows the instance registration for the same interface, so
-            // resolution of ISmartApp depends on which one Unity keeps.
             container.RegisterType<ISmartApp, SmartApp>(new ContainerControlledLifetimeManager());
+
+            // The registered instance is whatever SmartApp holds at that moment, so it must be set
+            // before the container is first touched. Registered after the type mapping for the
+            // same interface, it is the one Unity keeps, so ISmartApp resolves to the running app.
+            container.RegisterInstance<ISmartApp>(SmartApp);
 
             // ------------------------ CUSTOM ------------------------
             container.RegisterType<ComboBox>();
@@ -58,9 +57,8 @@ namespace VelvaTo.XD.Controllers
         {
             if (container == null)
             {
-                // A container made here skips RegisterTypes, and later Container access will not
-                // add the default registrations.
                 container = new UnityContainer();
+                RegisterTypes(container);
             }
             container.RegisterType<T>();
         }

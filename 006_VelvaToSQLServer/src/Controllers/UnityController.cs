@@ -57,14 +57,14 @@ namespace VelvaTo.SQLServer.Controllers
         }
 
         /// <summary>
-        /// If this runs before the container exists, it creates an empty one and skips
-        /// RegisterTypes, so ISmartApp, ComboBox and HTTPUtility are never registered.
+        /// If this runs before the container exists, it creates it with the default registrations.
         /// </summary>
         public static void RegisterType<T>()
         {
             if (_container == null)
             {
                 _container = new UnityContainer();
+                RegisterTypes(_container);
             }
 
             _container.RegisterType(typeof(T));

@@ -41,8 +41,7 @@ namespace VelvaTo.SQLite.Controllers
         /// </summary>
         public static void RegisterTypes()
         {
-            // Does nothing once a container exists, including one created through RegisterType<T>
-            // without the default registrations.
+            // Does nothing once a container exists.
             if (_container == null)
             {
                 _container = new UnityContainer();
@@ -72,11 +71,11 @@ namespace VelvaTo.SQLite.Controllers
         /// <remarks>Creates the container if it does not exist yet.</remarks>
         public static void RegisterType<T>()
         {
-            // A container created here skips RegisterTypes, and later calls to Container or
-            // RegisterTypes() will not add those default mappings.
+            // A container created here gets the default mappings of RegisterTypes first.
             if(_container == null)
             {
                 _container = new UnityContainer();
+                RegisterTypes(_container);
             }        
 
             _container.RegisterType<T>();

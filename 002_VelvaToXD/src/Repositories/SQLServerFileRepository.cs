@@ -189,7 +189,8 @@ public class SQLServerFileRepository : IRepository
         var reader = RunSqlCommand(_loadItem, parameters);
         while (reader.Read())
         {
-            data = (byte[])reader.GetValue(0);
+            // An item saved without a stream has a NULL FileContent, read as no bytes.
+            data = reader.IsDBNull(0) ? new byte[0] : (byte[])reader.GetValue(0);
         }
         reader.Close();
         CloseSqlConnection();
@@ -239,7 +240,7 @@ public class SQLServerFileRepository : IRepository
         var reader = RunSqlCommand(_loadItem, parameters);
         while (reader.Read())
         {
-            data = (byte[])reader.GetValue(0);
+            data = reader.IsDBNull(0) ? new byte[0] : (byte[])reader.GetValue(0);
         }
         reader.Close();
         CloseSqlConnection();

@@ -72,11 +72,10 @@ namespace VelvaTo.Oracle.Controllers
             }
             catch (Exception ex)
             {
-                // Failures still return OK, carrying the exception as the message, so callers must
-                // check the message type rather than the status.
+                // Failures carry the exception as the message.
                 return new SmartResponseObj()
                 {
-                    Status = HttpStatusCode.OK,
+                    Status = HttpStatusCode.InternalServerError,
                     Message = ex
                 };
             }

@@ -67,8 +67,8 @@ namespace VelvaTo.SQLServer.Controllers
             }
             catch (Exception exc)
             {
-                // Failures still return status OK. The exception object travels in Message.
-                return new SmartResponseObj { Status = HttpStatusCode.OK, Message = exc };
+                // The exception object travels in Message.
+                return new SmartResponseObj { Status = HttpStatusCode.InternalServerError, Message = exc };
             }
         }
 

@@ -57,6 +57,6 @@ namespace VelvaTo.Oracle.Controllers.Sage
             => _smartApp.DTO.ExecuteCommandCommandWithAffectedRows(CommandText, commandTimeOut, parameters.Cast<IDataParameter>().ToArray());
 
         internal int DynamicSqlInsertCommandV2(string CommandText, int commandTimeOut = 15, params object[] parameters)
-            => Convert.ToInt32(new VelvaTo.Oracle.Utilities.OracleUtility(_smartApp).ExecuteReturningId(CommandText.TrimEnd().TrimEnd(';') + " Returning ID Into :NewRecordId"));
+            => Convert.ToInt32(new VelvaTo.Oracle.Utilities.OracleUtility(_smartApp).ExecuteReturningId(CommandText.TrimEnd().TrimEnd(';') + " Returning ID Into :NewRecordId", parameters.Cast<IDataParameter>().ToArray()));
     }
 }

@@ -4,6 +4,7 @@ using VelvaTo.Core.Utilities;
 using VelvaTo.XD.Utilities;
 using System;
 using System.Data;
+using System.Linq;
 using XDPeople.Framework;
 using Newtonsoft;
 using Newtonsoft.Json.Linq;
@@ -64,18 +65,18 @@ namespace VelvaTo.XD.Controllers.Sage
 
         public static DataTable DynamicSqlQueryV2(string sql, int connectionTimeout = 15, params object[] parameters)
         {
-            return SQLUtility.GetDataTable(sql);
+            return new SQLUtility(UnityController.SmartApp).GetDataTable(sql, connectionTimeout, parameters);
         }
 
         internal void ExecuteSqlCommandWithAffectedRows(string sql, int connectionTimeout = 15, params object[] parameters)
         {
             SQLUtility sqlUtility = new SQLUtility(SmartApp);
-            sqlUtility.ExecuteCommand(sql);
+            sqlUtility.ExecuteCommandCommandWithAffectedRows(sql, connectionTimeout, parameters.Cast<IDataParameter>().ToArray());
         }
         internal int ExecuteSqlCommandWithLastID(string sql, int connectionTimeout = 15, params object[] parameters)
         {
             int LastID;
-            var result = SQLUtility.ExecuteCommandScalar(sql + ";SELECT LAST_INSERT_ID();");
+            var result = new SQLUtility(SmartApp).ExecuteScalar(sql + ";SELECT LAST_INSERT_ID();", connectionTimeout, parameters);
 
             if (result == null)
             {

@@ -288,10 +288,10 @@ namespace VelvaTo.SQLServer.Repositories
             parameters.Add(new SQLParameter { Key = "@ID", Value = id, DbType = SqlDbType.VarChar });
             SqlDataReader reader = RunSqlCommand(Sql_LoadQueryFromItem, parameters);
 
-            // If several rows share the id, the last one read wins; with no row, or a NULL content
-            // column, the write below fails.
+            // If several rows share the id, the last one read wins; a NULL content column (an item
+            // saved without a stream) reads as no bytes; with no row, the write below fails.
             while (reader.Read())
-                fileAsBytes = (byte[])reader.GetValue(0);
+                fileAsBytes = reader.IsDBNull(0) ? new byte[0] : (byte[])reader.GetValue(0);
 
             reader.Close();
             CloseSqlConnection();
@@ -376,7 +376,7 @@ namespace VelvaTo.SQLServer.Repositories
             SqlDataReader reader = RunSqlCommand(Sql_LoadQueryFromItem, parameters);
 
             while (reader.Read())
-                fileAsBytes = (byte[])reader.GetValue(0);
+                fileAsBytes = reader.IsDBNull(0) ? new byte[0] : (byte[])reader.GetValue(0);
 
             reader.Close();
             CloseSqlConnection();

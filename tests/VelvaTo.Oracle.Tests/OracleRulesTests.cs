@@ -129,6 +129,16 @@ namespace VelvaTo.Oracle.Tests
         }
 
         [Fact]
+        public void Init_leaves_the_running_app_in_the_container_even_where_the_start_stops()
+        {
+            var app = new SmartApp { Parameters = OracleApp.Config() };
+
+            app.Init(string.Empty, "Unlisted App", "1.0.0", true, canShowMessages: false);
+
+            Assert.Same(app, Unity.UnityContainerExtensions.Resolve<Interfaces.ISmartApp>(UnityController.Container));
+        }
+
+        [Fact]
         public void Licence_check_refuses_a_stored_key_the_licence_server_does_not_confirm()
         {
             var app = OracleApp.Start();

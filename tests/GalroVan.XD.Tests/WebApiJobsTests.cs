@@ -12,6 +12,7 @@ using XDPeople.Data.Document;
 using CashierAccountSession = XDPeople.Entities.CashierAccountSession;
 using DocumentIdentifier = XDPeople.Entities.DocumentIdentifier;
 using ItemTransactionDocument = XDPeople.Entities.ItemTransactionDocument;
+using Unity;
 using Xunit;
 
 namespace GalroVan.XD.Tests
@@ -32,7 +33,7 @@ namespace GalroVan.XD.Tests
         [Fact]
         public void The_container_the_start_fills_resolves_the_app_to_the_running_one()
         {
-            Assert.Same(_xd.App, Unity.UnityContainerExtensions.Resolve<VelvaTo.XD.Interfaces.ISmartApp>(VelvaTo.XD.Controllers.UnityController.Container));
+            Assert.Same(_xd.App, VelvaTo.XD.Controllers.UnityController.Container.Resolve<VelvaTo.XD.Interfaces.ISmartApp>());
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using VelvaTo.Oracle.Controllers;
 using VelvaTo.Oracle.Controllers.Web;
 using VelvaTo.Oracle.Models;
 using VelvaTo.Oracle.Utilities;
+using Unity;
 using Xunit;
 using LicenseUtility = VelvaTo.SQLServer.Utilities.LicenseUtility;
 
@@ -135,7 +136,7 @@ namespace VelvaTo.Oracle.Tests
 
             app.Init(string.Empty, "Unlisted App", "1.0.0", true, canShowMessages: false);
 
-            Assert.Same(app, Unity.UnityContainerExtensions.Resolve<Interfaces.ISmartApp>(UnityController.Container));
+            Assert.Same(app, UnityController.Container.Resolve<Interfaces.ISmartApp>());
         }
 
         [Fact]
